@@ -1,7 +1,7 @@
 namespace QRBrasalin
 {
     using Fclp;
-    using QRBrasalin.UtilityClasses;
+    using global::QRBrasalin.UtilityClasses;
     using System;
     using System.Drawing;
     using System.Drawing.Imaging;
