@@ -19,6 +19,7 @@ namespace lorleto
             string DIC = "";
             string destination = "https://adisrws.mfcr.cz/adistc/axis2/services/rozhraniCRPDPH.rozhraniCRPDPHSOAP";            
             string service = "";
+            string isirDestination = null;
 
             StringBuilder log = new StringBuilder();
             SoapReaderADIS reader = new SoapReaderADIS("0000000000", destination, true, log, true);
@@ -52,6 +53,7 @@ namespace lorleto
                 if (paramDictionary.ContainsKey("destination"))
                 {
                     destination = paramDictionary["destination"];
+                    isirDestination = destination;
                     log.AppendLine("Nalezena zmena URL");
                 }
 
@@ -73,6 +75,7 @@ namespace lorleto
                 {
                     if (paramDictionary.ContainsKey("dic") && service.ToUpper() != "ISIR")
                     {
+                        inputInserted = false;
                         DIC = paramDictionary["dic"];
                         log.AppendLine("Nalezen parametr DIC: " + DIC);
                         reader = new SoapReaderADIS(DIC, destination, true, log);
@@ -113,7 +116,7 @@ namespace lorleto
                 }
                 else
                 {
-                    isirReader = new SoapReaderISIR(inputPath, log);
+                    isirReader = new SoapReaderISIR(inputPath, log, isirDestination);
 
                     isirReader.saveResponse(outputPath, log);
 

@@ -54,7 +54,7 @@ namespace lorleto
 
                 sb.AppendLine("SoapReader saveResponse: Vytvoreni HttpWebRequest");
 
-                HttpWebRequest wr = (HttpWebRequest)WebRequest.Create("https://adisrws.mfcr.cz/adistc/axis2/services/rozhraniCRPDPH.rozhraniCRPDPHSOAP");
+                HttpWebRequest wr = (HttpWebRequest)WebRequest.Create(url);
                 wr.Headers.Add("SOAPAction", "\"http://tempuri.org/Register\"");
                 wr.ContentType = "text/xml; charset=\"utf-8\"";
                 wr.Accept = "text/xml";
@@ -130,7 +130,7 @@ namespace lorleto
                 sb.AppendLine("SoapReader saveResponse: OK");
                 sb.AppendLine("SoapReader saveResponse: Vytvoreni pozadavku na odpoved od serveru");
 
-                HttpWebRequest wr = (HttpWebRequest)WebRequest.Create("https://adisrws.mfcr.cz/adistc/axis2/services/rozhraniCRPDPH.rozhraniCRPDPHSOAP");
+                HttpWebRequest wr = (HttpWebRequest)WebRequest.Create(url);
                 wr.Headers.Add("SOAPAction", "\"http://tempuri.org/Register\"");
                 wr.ContentType = "text/xml; charset=\"utf-8\"";
                 wr.Accept = "text/xml";

@@ -7,9 +7,11 @@ namespace lorleto
     public class SoapReaderISIR
     {
         private FileStream input;        
+        private string url = "https://isir.justice.cz:8443/isir_cuzk_ws/IsirWsCuzkService";
 
-        public SoapReaderISIR(string inputFilePath, StringBuilder sb)
+        public SoapReaderISIR(string inputFilePath, StringBuilder sb, string url = null)
         {
+            if (url != null) this.url = url;
             if (inputFilePath.Length > 0)
             {
                 sb.AppendLine("Konstruktor SoapReaderISIR: vstupní soubor vložen, načítám vstupní soubor: " + inputFilePath);                
@@ -44,7 +46,7 @@ namespace lorleto
             sb.AppendLine("SoapReaderISIR saveResponse: OK");
             sb.AppendLine("SoapReaderISIR saveResponse: Vytvoreni pozadavku na odpoved od serveru");
 
-            HttpWebRequest wr = (HttpWebRequest)WebRequest.Create("https://isir.justice.cz:8443/isir_cuzk_ws/IsirWsCuzkService");
+            HttpWebRequest wr = (HttpWebRequest)WebRequest.Create(url);
 
             wr.Headers.Add("SOAPAction", "\"http://tempuri.org/Register\"");
             wr.ContentType = "text/xml; charset=\"utf-8\"";

@@ -94,6 +94,7 @@ namespace lorleto
                 }
                 else if (argDic.Length > 0 && serviceType.ToUpper().Trim() != "ISIR")
                 {
+                    insertedXMLFile = false;
                     string insertedDIC = argDic;
                     sb.AppendLine("Nalezen parametr DIC: " + insertedDIC);
                     sr = new SoapReaderADIS(insertedDIC, url_path, true, sb);
@@ -109,9 +110,8 @@ namespace lorleto
                 {
                     if (insertedXMLFile == true)
                     {
-                        // insertedXMLFile stays true unless -i was given. In that case the request
-                        // is sent only if input.xml exists in the working directory, even when -d
-                        // supplied the DIC.
+                        // insertedXMLFile stays true unless -i or -d was given. In that case the
+                        // request is sent only if input.xml exists in the working directory.
                         if (File.Exists(inputString))
                             sr.saveResponse(outPath, sb);
 
@@ -140,7 +140,7 @@ namespace lorleto
                 else
                 {
                     // Without -i, inputString is still "input.xml", so that file is the one sent.
-                    isirSR = new SoapReaderISIR(inputString, sb);
+                    isirSR = new SoapReaderISIR(inputString, sb, argDestination.Length > 0 ? argDestination : null);
                     isirSR.saveResponse(outPath, sb);
 
                     if (log == true)

@@ -78,7 +78,7 @@ namespace lorleto
                 request = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body><StatusNespolehlivyPlatceRequest xmlns=\"http://adis.mfcr.cz/rozhraniCRPDPH/\"><dic>" + DIC.ToString() + "</dic></StatusNespolehlivyPlatceRequest></soapenv:Body></soapenv:Envelope>";
 
                 sb.AppendLine("SoapReader saveResponse: Vytvoreni HttpWebRequest");
-                var req = (HttpWebRequest)WebRequest.Create("https://adisrws.mfcr.cz/adistc/axis2/services/rozhraniCRPDPH.rozhraniCRPDPHSOAP");
+                var req = (HttpWebRequest)WebRequest.Create(url);
                 // SOAP 1.1 servers route on this header. The value is sent with its surrounding
                 // quotes.
                 req.Headers.Add("SOAPAction", "\"http://tempuri.org/Register\"");
@@ -161,7 +161,7 @@ namespace lorleto
 
                 // Create POST HTTP request
                 sb.AppendLine("SoapReader saveResponse: Vytvoreni pozadavku na odpoved od serveru");
-                var req = (HttpWebRequest)WebRequest.Create("https://adisrws.mfcr.cz/adistc/axis2/services/rozhraniCRPDPH.rozhraniCRPDPHSOAP");
+                var req = (HttpWebRequest)WebRequest.Create(url);
                 req.Headers.Add("SOAPAction", "\"http://tempuri.org/Register\"");
                 req.ContentType = "text/xml; charset=\"utf-8\"";
                 req.Accept = "text/xml";

@@ -11,8 +11,10 @@ namespace lorleto
     public class SoapReaderISIR
     {
         private FileStream input;
-        public SoapReaderISIR(string inputFilePath, StringBuilder sb )
+        private string url = "https://isir.justice.cz:8443/isir_cuzk_ws/IsirWsCuzkService";
+        public SoapReaderISIR(string inputFilePath, StringBuilder sb, string url = null)
         {
+            if (url != null) this.url = url;
             // With an empty path, input stays null. saveResponse then fails at the StreamReader
             // constructor, and the caller's catch reports it.
             if (inputFilePath.Length > 0)
@@ -48,7 +50,7 @@ namespace lorleto
 
                 // Create POST HTTP request
                 sb.AppendLine("SoapReaderISIR saveResponse: Vytvoreni pozadavku na odpoved od serveru");
-                var req = (HttpWebRequest)WebRequest.Create("https://isir.justice.cz:8443/isir_cuzk_ws/IsirWsCuzkService");
+                var req = (HttpWebRequest)WebRequest.Create(url);
                 // Unlike the ADIS request, no SOAPAction header is added here. The envelope in the
                 // input file is sent exactly as read.
                 req.ContentType = "text/xml; charset=\"utf-8\"";
