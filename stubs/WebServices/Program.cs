@@ -1,11 +1,13 @@
 // Stand-ins for the web services that the programs talk to and that cannot be had here: one
 // HttpListener on the prefix given as the first argument (for example http://127.0.0.1:8089/),
-// one file per service, each answering under its own path.
+// one file per service, each answering under its own path. Further arguments are name=value
+// settings that the services read.
 namespace WebServices
 {
     using System;
     using System.Collections.Generic;
     using System.IO;
+    using System.Linq;
     using System.Net;
     using System.Text;
     using System.Xml.Linq;
@@ -21,12 +23,17 @@ namespace WebServices
     {
         public static readonly XNamespace Soap = "http://schemas.xmlsoap.org/soap/envelope/";
 
+        public static readonly Dictionary<string, string> Settings = new Dictionary<string, string>();
+
         static void Main(string[] args)
         {
+            foreach (string setting in args.Skip(1))
+                Settings[setting.Substring(0, setting.IndexOf('='))] = setting.Substring(setting.IndexOf('=') + 1);
             var services = new Dictionary<string, Func<string, Reply>>
             {
                 { "/adis", Adis.Handle },
                 { "/isir", Isir.Handle },
+                { "/insurer", Insurer.Handle },
             };
             var listener = new HttpListener();
             listener.Prefixes.Add(args[0]);
