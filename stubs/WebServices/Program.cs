@@ -34,6 +34,8 @@ namespace WebServices
                 { "/adis", Adis.Handle },
                 { "/isir", Isir.Handle },
                 { "/insurer", Insurer.Handle },
+                { "/cssz/submission", Cssz.Submission },
+                { "/cssz/poll", Cssz.Poll },
             };
             var listener = new HttpListener();
             listener.Prefixes.Add(args[0]);

@@ -26,6 +26,7 @@ namespace FentaRa.CSSZBrasalin
 			string TypeOfMessage = "";
 			// This default is relative to the working directory; -s overrides it.
 			string CSSZCertPath = "csszvrepcert.cer";
+			string CSSZUrl = "https://epodani.cssz.cz/VREP";
 			var p = new FluentCommandLineParser();
 			p.Setup<string>('t', "typeOfMessage").Callback(record => TypeOfMessage = record).Required();
 			p.Setup<string>('i', "xmlInputPath").Callback(record => InputFilePath = record).Required();
@@ -33,6 +34,7 @@ namespace FentaRa.CSSZBrasalin
 			p.Setup<string>('o', "xmlOutputPath").Callback(record => ResultPath = record);
 
 			p.Setup<string>('s', "csszCertPath").Callback(record => CSSZCertPath = record);
+			p.Setup<string>('u', "csszUrl").Callback(record => CSSZUrl = record);
 			var result = p.Parse(args);
 			if (!result.HasErrors)
 			{
@@ -108,7 +110,7 @@ namespace FentaRa.CSSZBrasalin
 					// A copy of the outgoing envelope is kept in the working directory and is
 					// overwritten on each run.
 					File.WriteAllText("MessageForCSSZ.xml", underlyingStringMsgPart1);
-					string uri = "https://epodani.cssz.cz/VREP/submission";
+					string uri = CSSZUrl + "/submission";
 					string responseXMLstring = UtilityClasses.UtilityClass.GetReponse(underlyingStringMsgPart1, uri);
 					// The response must be well-formed XML. Otherwise Parse throws and nothing is
 					// saved.
@@ -123,7 +125,7 @@ namespace FentaRa.CSSZBrasalin
 					GlobalUtilityClass.ExceptionStringBuilder.AppendLine(string.Format("{0} # {1}", DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"), "Načtena zpráva z " + InputFilePath));
 					File.WriteAllText("MessageForCSSZ.xml", requestString);
 					GlobalUtilityClass.ExceptionStringBuilder.AppendLine(string.Format("{0} # {1}", DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"), "CSSZBrasalin: Zapsána zpráva do MessageForCSSZ.xml"));
-					string uri = "https://epodani.cssz.cz/VREP/poll";
+					string uri = CSSZUrl + "/poll";
 					GlobalUtilityClass.ExceptionStringBuilder.AppendLine(string.Format("{0} # {1}", DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"), "Další krok je odeslání zprávy na CSSZ a přijetí odpovědi"));
 					string response = UtilityClasses.UtilityClass.GetReponse(requestString, uri);
 					GlobalUtilityClass.ExceptionStringBuilder.AppendLine(string.Format("{0} # {1}", DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"), "ResponsePoll je:" + response));

@@ -147,9 +147,9 @@ namespace FentaRa.CSSZBrasalin.UtilityClasses
 
 			try
 			{
-				// With no arguments, Decrypt looks up the matching recipient private key in the
-				// certificate stores.
-				envelopedCms.Decrypt();
+				// The recipient's certificate, with its private key, is handed to Decrypt as its
+				// extra store.
+				envelopedCms.Decrypt(new X509Certificate2Collection(signer));
 			}
 			catch (Exception ex)
 			{
