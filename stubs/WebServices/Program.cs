@@ -36,6 +36,7 @@ namespace WebServices
                 { "/insurer", Insurer.Handle },
                 { "/cssz/submission", Cssz.Submission },
                 { "/cssz/poll", Cssz.Poll },
+                { "/eet", Eet.Handle },
             };
             var listener = new HttpListener();
             listener.Prefixes.Add(args[0]);

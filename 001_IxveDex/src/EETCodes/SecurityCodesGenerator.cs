@@ -104,7 +104,7 @@ namespace IxveDex.EETCodes
 
             // Registers the SHA-256 RSA signature description under its XML-DSig URI so this name
             // can be resolved by CryptoConfig.
-            CryptoConfig.AddAlgorithm(typeof(System.Deployment.Internal.CodeSigning.RSAPKCS1SHA256SignatureDescription), "http://www.w3.org/2001/04/xmldsig-more#rsa-sha256");
+            CryptoConfig.AddAlgorithm(typeof(RSAPKCS1SHA256SignatureDescription), "http://www.w3.org/2001/04/xmldsig-more#rsa-sha256");
 
             // Zřetězení částí QWE
             string buffer = dic_popl + '|' + id_provoz + '|' + id_pokl + '|' + porad_cis + '|' + dat_trzby + '|' + celk_trzba;
