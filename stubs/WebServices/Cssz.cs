@@ -40,8 +40,7 @@ namespace WebServices
                 return Error("Podání nelze přijmout: " + e.Message);
             }
             string correlationId = Guid.NewGuid().ToString("N").ToUpper();
-            lock (Filings)
-                Filings[correlationId] = Tuple.Create(XDocument.Parse(Encoding.UTF8.GetString(filing)).Root.Name.LocalName, signer);
+            Filings[correlationId] = Tuple.Create(XDocument.Parse(Encoding.UTF8.GetString(filing)).Root.Name.LocalName, signer);
             return Message("acknowledgement", correlationId, null);
         }
 
@@ -49,9 +48,8 @@ namespace WebServices
         {
             string correlationId = Element(XDocument.Parse(body), "CorrelationID").Value.Trim();
             Tuple<string, X509Certificate2> filing;
-            lock (Filings)
-                if (!Filings.TryGetValue(correlationId, out filing))
-                    return Error("Neznámé CorrelationID: " + correlationId);
+            if (!Filings.TryGetValue(correlationId, out filing))
+                return Error("Neznámé CorrelationID: " + correlationId);
 
             string receipt = new XElement("Potvrzeni", new XElement("Podani", filing.Item1), new XElement("CorrelationID", correlationId)).ToString();
             var enveloped = new EnvelopedCms(new ContentInfo(Gzip(Encoding.UTF8.GetBytes(receipt), CompressionMode.Compress)));

@@ -36,34 +36,21 @@ namespace WpfAnimatedGif
             ((UIElement)image).AddHandler(AnimationCompletedEvent, handler);
         }
 
-        public static void RemoveAnimationCompletedHandler(DependencyObject image, RoutedEventHandler handler)
-        {
-            ((UIElement)image).RemoveHandler(AnimationCompletedEvent, handler);
-        }
-
         /// <summary>
-        /// Shows the GIF's frames one after another, each for the delay the GIF gives it (100 ms
-        /// when it gives none), and raises AnimationCompleted on the Image at the end.
+        /// Shows the frames of the GIF file behind the BitmapImage one after another, each for the
+        /// delay the GIF gives it (100 ms when it gives none), and raises AnimationCompleted on the
+        /// Image at the end.
         /// </summary>
         public static void SetAnimatedSource(Image image, ImageSource source)
         {
             var animation = new ObjectAnimationUsingKeyFrames { RepeatBehavior = GetRepeatBehavior(image) };
             var time = TimeSpan.Zero;
-            var bitmap = source as BitmapImage;
-            if (bitmap != null && bitmap.UriSource != null)
+            var decoder = new GifBitmapDecoder(((BitmapImage)source).UriSource, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
+            foreach (BitmapFrame frame in decoder.Frames)
             {
-                var decoder = new GifBitmapDecoder(bitmap.UriSource, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
-                foreach (BitmapFrame frame in decoder.Frames)
-                {
-                    animation.KeyFrames.Add(new DiscreteObjectKeyFrame(frame, KeyTime.FromTimeSpan(time)));
-                    object delay = ((BitmapMetadata)frame.Metadata)?.GetQuery("/grctlext/Delay");
-                    time += TimeSpan.FromMilliseconds(delay is ushort && (ushort)delay > 0 ? (ushort)delay * 10 : 100);
-                }
-            }
-            else
-            {
-                animation.KeyFrames.Add(new DiscreteObjectKeyFrame(source, KeyTime.FromTimeSpan(time)));
-                time += TimeSpan.FromMilliseconds(100);
+                animation.KeyFrames.Add(new DiscreteObjectKeyFrame(frame, KeyTime.FromTimeSpan(time)));
+                object delay = ((BitmapMetadata)frame.Metadata)?.GetQuery("/grctlext/Delay");
+                time += TimeSpan.FromMilliseconds(delay is ushort && (ushort)delay > 0 ? (ushort)delay * 10 : 100);
             }
             animation.Duration = time;
             animation.Completed += (sender, e) => image.RaiseEvent(new RoutedEventArgs(AnimationCompletedEvent, image));
