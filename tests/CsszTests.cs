@@ -46,6 +46,20 @@ namespace Tests
         }
 
         [Fact]
+        public void SubmitsFilingWithoutOutputPath()
+        {
+            string work = Programs.NewWorkDir();
+            File.Copy(Path.Combine(Path.GetDirectoryName(Programs.FentaRa), "govtalk.xml"), Path.Combine(work, "govtalk.xml"));
+            File.WriteAllText(Path.Combine(work, "filing.xml"), "<NemocenskePodani><Zamestnavatel>Firma s.r.o.</Zamestnavatel></NemocenskePodani>");
+
+            Programs.Run(Programs.FentaRa, work, "-a", "CSSZ", "-t", "e", "-i", "filing.xml", "-c", "CZ1212121218",
+                "-s", Environment.GetEnvironmentVariable("GATEWAY_CER"), "-u", Gateway);
+
+            Assert.False(File.Exists(Path.Combine(work, "fentaRaError.xml")));
+            Assert.True(File.Exists(Path.Combine(work, "FentaRa.exp")));
+        }
+
+        [Fact]
         public void PollForUnknownIdSavesGatewayError()
         {
             string work = Programs.NewWorkDir();

@@ -45,5 +45,20 @@ namespace Tests
             var report = XDocument.Load(Path.Combine(work, "fentaRaError.xml"));
             Assert.Equal("Error", report.Root.Element("result").Value);
         }
+
+        [Theory]
+        [InlineData("ZIP")]
+        [InlineData("FTP")]
+        [InlineData("INS")]
+        [InlineData("CSSZ")]
+        public void ToolErrorWithAmpersandWritesErrorReport(string application)
+        {
+            string work = Programs.NewWorkDir();
+
+            Programs.Run(Programs.FentaRa, work, "-a", application, "-t", "i", "-u", "http://127.0.0.1:9/", "-i", "R&D.xml");
+
+            var report = XDocument.Load(Path.Combine(work, "fentaRaError.xml"));
+            Assert.Contains("R&D.xml", report.Root.Element("exception").Value);
+        }
     }
 }

@@ -39,6 +39,7 @@ namespace FentaRa
                 // attribute. The file goes to the current working directory.
                 System.Xml.XmlTextWriter _w1 = new System.Xml.XmlTextWriter("fentaRaError.xml", null); _w1.Formatting = System.Xml.Formatting.Indented;
                 ResultXmlOutput.Save(_w1);
+                _w1.Close();
             }
             else
             {
@@ -69,13 +70,14 @@ namespace FentaRa
                     {
                         System.Xml.XmlDocument ResultXmlOutput = new System.Xml.XmlDocument();
                         ResultXmlOutput.LoadXml("<fentaRaResult><result>Error</result>"
-                                                + "<exception>" + excp.Message + "</exception>"
+                                                + "<exception>" + System.Security.SecurityElement.Escape(excp.Message) + "</exception>"
                                                 + "<datetime>" + System.DateTime.Now.ToString() + "</datetime>"
                                                 + "<version>" + GlobalClasses.GlobalUtilityClass.getRunningVersion()?.ToString() + "</version>"
-                                                + "<exceptionLog>" + GlobalClasses.GlobalUtilityClass.ExceptionStringBuilder.ToString() + "</exceptionLog>"
+                                                + "<exceptionLog>" + System.Security.SecurityElement.Escape(GlobalClasses.GlobalUtilityClass.ExceptionStringBuilder.ToString()) + "</exceptionLog>"
                                                 + "</fentaRaResult>");
                         System.Xml.XmlTextWriter _w1 = new System.Xml.XmlTextWriter("fentaRaError.xml", null); _w1.Formatting = System.Xml.Formatting.Indented;
                         ResultXmlOutput.Save(_w1);
+                        _w1.Close();
 
                         return;
                     }
@@ -90,13 +92,14 @@ namespace FentaRa
                     {
                         System.Xml.XmlDocument ResultXmlOutput = new System.Xml.XmlDocument();
                         ResultXmlOutput.LoadXml("<fentaRaResult><result>Error</result>"
-                                                + "<exception>" + excp.Message + "</exception>"
+                                                + "<exception>" + System.Security.SecurityElement.Escape(excp.Message) + "</exception>"
                                                 + "<datetime>" + System.DateTime.Now.ToString() + "</datetime>"
                                                 + "<version>" + GlobalClasses.GlobalUtilityClass.getRunningVersion()?.ToString() + "</version>"
-                                                + "<exceptionLog>" + GlobalClasses.GlobalUtilityClass.ExceptionStringBuilder.ToString() + "</exceptionLog>"
+                                                + "<exceptionLog>" + System.Security.SecurityElement.Escape(GlobalClasses.GlobalUtilityClass.ExceptionStringBuilder.ToString()) + "</exceptionLog>"
                                                 + "</fentaRaResult>");
                         System.Xml.XmlTextWriter _w1 = new System.Xml.XmlTextWriter("fentaRaError.xml", null); _w1.Formatting = System.Xml.Formatting.Indented;
                         ResultXmlOutput.Save(_w1);
+                        _w1.Close();
 
                         return;
                     }
@@ -111,13 +114,14 @@ namespace FentaRa
                     {
                         System.Xml.XmlDocument ResultXmlOutput = new System.Xml.XmlDocument();
                         ResultXmlOutput.LoadXml("<fentaRaResult><result>Error</result>"
-                                                + "<exception>" + excp.Message + "</exception>"
+                                                + "<exception>" + System.Security.SecurityElement.Escape(excp.Message) + "</exception>"
                                                 + "<datetime>" + System.DateTime.Now.ToString() + "</datetime>"
                                                 + "<version>" + GlobalClasses.GlobalUtilityClass.getRunningVersion()?.ToString() + "</version>"
-                                                + "<exceptionLog>" + GlobalClasses.GlobalUtilityClass.ExceptionStringBuilder.ToString() + "</exceptionLog>"
+                                                + "<exceptionLog>" + System.Security.SecurityElement.Escape(GlobalClasses.GlobalUtilityClass.ExceptionStringBuilder.ToString()) + "</exceptionLog>"
                                                 + "</fentaRaResult>");
                         System.Xml.XmlTextWriter _w1 = new System.Xml.XmlTextWriter("fentaRaError.xml", null); _w1.Formatting = System.Xml.Formatting.Indented;
                         ResultXmlOutput.Save(_w1);
+                        _w1.Close();
 
                         return;
                     }
@@ -132,13 +136,14 @@ namespace FentaRa
                     {
                         System.Xml.XmlDocument ResultXmlOutput = new System.Xml.XmlDocument();
                         ResultXmlOutput.LoadXml("<fentaRaResult><result>Error</result>"
-                                                + "<exception>" + excp.Message + "</exception>"
+                                                + "<exception>" + System.Security.SecurityElement.Escape(excp.Message) + "</exception>"
                                                 + "<datetime>" + System.DateTime.Now.ToString() + "</datetime>"
                                                 + "<version>" + GlobalClasses.GlobalUtilityClass.getRunningVersion()?.ToString() + "</version>"
-                                                + "<exceptionLog>" + GlobalClasses.GlobalUtilityClass.ExceptionStringBuilder.ToString() + "</exceptionLog>"
+                                                + "<exceptionLog>" + System.Security.SecurityElement.Escape(GlobalClasses.GlobalUtilityClass.ExceptionStringBuilder.ToString()) + "</exceptionLog>"
                                                 + "</fentaRaResult>");
                         System.Xml.XmlTextWriter _w1 = new System.Xml.XmlTextWriter("fentaRaError.xml", null); _w1.Formatting = System.Xml.Formatting.Indented;
                         ResultXmlOutput.Save(_w1);
+                        _w1.Close();
 
                         return;
                     }
@@ -156,6 +161,7 @@ namespace FentaRa
                                             + "</fentaRaResult>");
                     System.Xml.XmlTextWriter _w1 = new System.Xml.XmlTextWriter("fentaRaError.xml", null); _w1.Formatting = System.Xml.Formatting.Indented;
                     ResultXmlOutput.Save(_w1);
+                    _w1.Close();
                 }
             }
         }

@@ -126,7 +126,8 @@ namespace MailerService
 
                         foreach (string email in emails)
                         {
-                            mailToSend.CC.Add(email.Trim());
+                            if (email.Trim().Length > 0)
+                                mailToSend.CC.Add(email.Trim());
                         }
                     }
 
@@ -151,6 +152,7 @@ namespace MailerService
                     }
 
                     sender.Send(mailToSend);
+                    mailToSend.Dispose();
 
                     if (ResultPath.Length > 0)
                     {
@@ -159,6 +161,7 @@ namespace MailerService
                         XmlTextWriter writer = new XmlTextWriter(ResultPath, null);
                         writer.Formatting = Formatting.Indented;
                         logout.Save(writer);
+                        writer.Close();
                     }
                     // On success the job file is deleted. On error it is deleted only when -o was
                     // given.
@@ -180,6 +183,7 @@ namespace MailerService
                         System.IO.File.Delete(ConfigPath);
                         return;
                     }
+                    throw;
                 }
             }
             else

@@ -40,7 +40,7 @@ namespace QRBrasalin
                     string stringToEncode = "";
                     string outputFileName = "";
                     int size = 1080;
-                    int overlayResizeScale = 0;
+                    int overlayResizeScale = 1;
                     int overlayPos = 1;
                     string overlayPath = "";
 
@@ -125,6 +125,7 @@ namespace QRBrasalin
                             graphics.DrawImage(resizedOverlay, new Point(((writer.Options.Width / 2) - (resizedOverlay.Width / 2)), (writer.Options.Height / 2) - (resizedOverlay.Height / 2)));
 
                             qrCode.Save(outputFileName, ImageFormat.Bmp);
+                            graphics.Dispose(); resizedOverlay.Dispose(); overlay.Dispose(); qrCode.Dispose();
                         }
                         else
                         {
@@ -138,6 +139,7 @@ namespace QRBrasalin
                             graphics.DrawImage(qrCode, new Point((backgorund.Width / 2) - (writer.Options.Width / 2), (backgorund.Height / 2) - (writer.Options.Height / 2)));
 
                             backgorund.Save(outputFileName, ImageFormat.Bmp);
+                            graphics.Dispose(); qrCode.Dispose(); backgorund.Dispose(); overlay.Dispose();
                         }
                     }
                     else
@@ -145,6 +147,7 @@ namespace QRBrasalin
                         Bitmap qrCode = writer.Write(stringToEncode);
                         // The image is always saved as BMP, whatever extension outputFileName has.
                         qrCode.Save(outputFileName, ImageFormat.Bmp);
+                        qrCode.Dispose();
                     }
 
 
@@ -158,6 +161,7 @@ namespace QRBrasalin
                         XmlTextWriter writer2 = new XmlTextWriter(ResultPath, null);
                         writer2.Formatting = Formatting.Indented;
                         qrOut.Save(writer2);
+                        writer2.Close();
                     }
 
                     // The job file is deleted only after success; on error it is kept.
@@ -175,6 +179,7 @@ namespace QRBrasalin
                         XmlTextWriter writer2 = new XmlTextWriter(ResultPath, null);
                         writer2.Formatting = Formatting.Indented;
                         logout.Save(writer2);
+                        writer2.Close();
                         return;
                     }
                 }
@@ -188,6 +193,7 @@ namespace QRBrasalin
                     XmlTextWriter writer2 = new XmlTextWriter(ResultPath, null);
                     writer2.Formatting = Formatting.Indented;
                     logout.Save(writer2);
+                    writer2.Close();
                 }
             }
         }

@@ -16,7 +16,7 @@ namespace FentaRa.CSSZBrasalin
 	{
 		/// <summary>
 		/// Type "e" submits a filing and type "i" polls for a reply. Both save the gateway's XML
-		/// response to the -o path.
+		/// response to the -o path when it is given.
 		/// </summary>
 		public static void CSSZBrasalinProcess(string[] args)
 		{
@@ -115,7 +115,8 @@ namespace FentaRa.CSSZBrasalin
 					// The response must be well-formed XML. Otherwise Parse throws and nothing is
 					// saved.
 					XDocument responseXMLDocument = XDocument.Parse(responseXMLstring);
-					responseXMLDocument.Save(ResultPath);
+					if (ResultPath.Length > 0)
+						responseXMLDocument.Save(ResultPath);
                 }
 				else if (TypeOfMessage.Trim().ToLower() == "i")
 				{
@@ -191,12 +192,14 @@ namespace FentaRa.CSSZBrasalin
 							xResponse.Root.Add(returnXML);
 						}
 						GlobalUtilityClass.ExceptionStringBuilder.AppendLine(string.Format("{0} # {1}", DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"), "CSSZBrasalin: Ukládám result do XML:" + ResultPath));
-						xResponse.Save(ResultPath);
+						if (ResultPath.Length > 0)
+							xResponse.Save(ResultPath);
 					}
 					else
 					{
 						GlobalUtilityClass.ExceptionStringBuilder.AppendLine(string.Format("{0} # {1}", DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"), "CSSZBrasalin: Ukládám result do XML:" + ResultPath));
-						xResponse.Save(ResultPath);
+						if (ResultPath.Length > 0)
+							xResponse.Save(ResultPath);
 					}
 
 				}

@@ -135,7 +135,7 @@ namespace FentaRa.FTPBrasalin
 						}
                         else
 						{
-							sw.WriteLine("<codeResult><result>Error</result><errorMessage>"+xreason+"</errorMessage><datetime>" + DateTime.Now.ToString() + "</datetime><version> " + MailerService.UtilityClasses.UtilityClass.getRunningVersion()?.ToString() + " </version><protocol>SFTP</protocol></codeResult> ");
+							sw.WriteLine("<codeResult><result>Error</result><errorMessage>"+System.Security.SecurityElement.Escape(xreason)+"</errorMessage><datetime>" + DateTime.Now.ToString() + "</datetime><version> " + MailerService.UtilityClasses.UtilityClass.getRunningVersion()?.ToString() + " </version><protocol>SFTP</protocol></codeResult> ");
 						}
 						
 						
@@ -158,6 +158,7 @@ namespace FentaRa.FTPBrasalin
 					XmlTextWriter xtw = new XmlTextWriter(ResultPath, null);
 					xtw.Formatting = Formatting.Indented;
 					xd.Save(xtw);
+					xtw.Close();
 
 				}
 

@@ -75,6 +75,7 @@ namespace FentaRa.InsuranceBrasalin
                 // read.
                 StreamReader _sr = new StreamReader(InputFilePath, Encoding.GetEncoding("ibm852"));
                 XmlToProcess.Load(_sr);
+                _sr.Close();
 
 
                 // The input must carry an XML declaration with an encoding. EncodingNode.Encoding
