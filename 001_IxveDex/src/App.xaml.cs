@@ -126,9 +126,15 @@ namespace IxveDex
                 {
                     string par_PocitadloI = e.Args[i];
                     int Pozice_PocitadloI = par_PocitadloI.IndexOf("=") + 1;
-                    // This conversion has no try/catch, so a non-numeric value throws out of
-                    // App_Startup instead of being reported like EndDelay.
-                    POCITADLO = Convert.ToInt32(par_PocitadloI.Substring(Pozice_PocitadloI, par_PocitadloI.Length - Pozice_PocitadloI));
+                    // A non-numeric value is reported like EndDelay, and POCITADLO keeps its value.
+                    try
+                    {
+                        POCITADLO = Convert.ToInt32(par_PocitadloI.Substring(Pozice_PocitadloI, par_PocitadloI.Length - Pozice_PocitadloI));
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message, "Chybný parametr RepeatNum", MessageBoxButton.OK, MessageBoxImage.Information);
+                    }
                 }
 
             }

@@ -73,10 +73,10 @@ namespace IxveDex
 			//v případě kdy nebyl vložen kompletní adresář, je nutné zjistit cúrrent assembly directory
 			this.InputParametersFile = inputParametersFile;
 			Logger.LogMessage("MainWindow", "InputParametersFile=" + InputParametersFile);
-			// A value with no backslash is treated as a bare file name and resolved against the
-			// application base directory. Any value containing a backslash is used exactly as
-			// given.
-			if (!this.InputParametersFile.Contains(@"\"))
+			// A non-empty value with no backslash is treated as a bare file name and resolved
+			// against the application base directory. Any value containing a backslash is used
+			// exactly as given.
+			if (this.InputParametersFile.Length > 0 && !this.InputParametersFile.Contains(@"\"))
 			{
 				string assemblyLocation = Assembly.GetExecutingAssembly().GetName().CodeBase;
 				Logger.LogMessage("MainWindow", "assemblyLocation=" + assemblyLocation);

@@ -56,6 +56,7 @@ namespace IxveDex.EETCodes
                             if (act.FriendlyName.Equals(certificateIndentification) == true && act.NotBefore < DateTime.Now && act.NotAfter > DateTime.Now)
                             {
                                 cn = act;
+                                break;
                             }
                             //hledání certifikátu, v případě, že nebude nalezen jménem, hledá se podle CN = certificateIndentification - neověřuje se identita
                             else

@@ -48,10 +48,13 @@ namespace FentaRa.CSSZBrasalin.UtilityClasses
 							X509Certificate2 item = items.Current;
 							// The serial match ignores case and the identifier's surrounding
 							// whitespace. The subject match is a case-sensitive substring test.
-							// Only currently valid certificates qualify, and when several match,
-							// the last one enumerated wins.
+							// Only currently valid certificates qualify. A serial match ends the
+							// search; of several subject matches, the last one enumerated wins.
 							if (item.SerialNumber.ToUpper().Equals(certificateIndentification.Trim().ToUpper()) && item.NotBefore < DateTime.Now && item.NotAfter > DateTime.Now)
+							{
 								requiredCert = item;
+								break;
+							}
 							else if (item.GetName().Contains(certificateIndentification) && item.NotBefore < DateTime.Now && item.NotAfter > DateTime.Now)
 								requiredCert = item;
 

@@ -50,16 +50,17 @@ namespace FentaRa.InsuranceBrasalin.UtilityClasses
 
                     try
                     {
-                        // Every certificate is scanned, so the last match wins. The serial
-                        // comparison ignores case and surrounding spaces in the identifier. The
-                        // subject substring match is case-sensitive and untrimmed. Validity is
-                        // strictly between NotBefore and NotAfter in local time.
+                        // A serial number match ends the scan; otherwise the last subject match
+                        // wins. The serial comparison ignores case and surrounding spaces in the
+                        // identifier. The subject substring match is case-sensitive and untrimmed.
+                        // Validity is strictly between NotBefore and NotAfter in local time.
                         foreach (X509Certificate2 _cert in store.Certificates)
                         {
                             if ((_cert.SerialNumber.ToUpper().Equals(certificateIndentification.Trim().ToUpper()))
                                 && ((_cert.NotBefore < DateTime.Now && _cert.NotAfter > DateTime.Now)))
                             {
                                 _tempCert = _cert;
+                                break;
                             }
                             else if (_cert.GetName().Contains(certificateIndentification)
                                 && ((_cert.NotBefore < DateTime.Now && _cert.NotAfter > DateTime.Now)))
