@@ -27,7 +27,7 @@ namespace Tests
                 new XElement("message",
                     new XElement("from", "sender@example.com"),
                     new XElement("to", "boss@example.com"),
-                    new XElement("cc", "first@example.com; second@example.com"),
+                    new XElement("cc", "first@example.com; second@example.com;"),
                     new XElement("subject", subject),
                     new XElement("body", "<p>Dobrý den</p>"),
                     new XElement("answerRequired", "true")),

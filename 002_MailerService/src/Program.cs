@@ -144,14 +144,15 @@ namespace MailerService
                     smtpClient.Credentials = new NetworkCredential(sLogin, sPassword);
                     MailMessage mail = new MailMessage(sFrom, sTo, sSubject, sBody);
                     // An empty or blank cc element adds no copies; otherwise each ';'-separated
-                    // part is trimmed, and an empty part such as the one after a trailing ';'
-                    // makes CC.Add throw.
+                    // part is trimmed, and an empty part such as the one after a trailing ';' is
+                    // skipped.
                     if (sCC.Trim().Length > 0)
                     {
                         List<string> ccs = sCC.Split(';').ToList();                    
                         ccs.ForEach(delegate (string name)
                         {
-                            mail.CC.Add(name.Trim());
+                            if (name.Trim().Length > 0)
+                                mail.CC.Add(name.Trim());
                         });
                     }
 
@@ -172,6 +173,8 @@ namespace MailerService
                         mail.Attachments.Add(new Attachment(sAttachment));
                     }
                     smtpClient.Send(mail);
+                    mail.Dispose();
+                    smtpClient.Dispose();
                     if (ResultPath.Length > 0)
                     {
                         XmlDocument xd = new XmlDocument();
@@ -181,6 +184,7 @@ namespace MailerService
                         XmlTextWriter writer = new XmlTextWriter(ResultPath, null);
                         writer.Formatting = System.Xml.Formatting.Indented;
                         xd.Save(writer);
+                        writer.Close();
                     }
                     // Reached only after Send and the result write succeed; any earlier exception
                     // skips this delete.
@@ -197,9 +201,14 @@ namespace MailerService
                         XmlTextWriter writer = new XmlTextWriter(ResultPath, null);
                         writer.Formatting = System.Xml.Formatting.Indented;
                         xd.Save(writer);
+                        writer.Close();
                         // Here the job file is deleted only when a result path was given, so a
                         // failed job without -o stays on disk.
                         File.Delete(ConfigPath);
+                    }
+                    else
+                    {
+                        throw;
                     }
                 }
             }
