@@ -95,6 +95,16 @@ namespace Tests
         }
 
         [Fact]
+        public void LorletoSkipsWordWithoutValueAndTakesLastOfRepeatedKey()
+        {
+            string work = Programs.NewWorkDir();
+
+            Programs.Run(Programs.Lorleto, work, "dic=12345678", "dic=87654321", "verbose", "destination=" + Adis, "opath=out.xml");
+
+            Assert.Equal("NE", Unreliable(work, "87654321"));
+        }
+
+        [Fact]
         public void LorletoAsksIsir()
         {
             string work = Programs.NewWorkDir();

@@ -18,9 +18,11 @@ namespace lorleto
             foreach (var param in parameters)
             {
                 word = param;
+                if (word.IndexOf(delimiter) < 0)
+                    continue;
                 key = getKeyWord(word, delimiter);
                 value = getValue(word, delimiter);
-                paramsDictionary.Add(key, value);
+                paramsDictionary[key] = value;
             }
 
             return paramsDictionary;

@@ -142,6 +142,10 @@ namespace lorleto
                     logfile.Close();
                     logfile.Dispose();
                 }
+                else
+                {
+                    throw;
+                }
             }            
         }
     }    

@@ -48,7 +48,7 @@ namespace lorleto
                 // text.
                 Req = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body><StatusNespolehlivyPlatceRequest xmlns=\"http://adis.mfcr.cz/rozhraniCRPDPH/\"><dic>" + DIC.ToString() + "</dic></StatusNespolehlivyPlatceRequest></soapenv:Body></soapenv:Envelope>";
 
-                HttpWebRequest request = (HttpWebRequest) WebRequest.Create("https://adisrws.mfcr.cz/adistc/axis2/services/rozhraniCRPDPH.rozhraniCRPDPHSOAP");
+                HttpWebRequest request = (HttpWebRequest) WebRequest.Create(url);
 
                 request.Headers.Add("SOAPAction", "\"http://tempuri.org/Register\"");
                 request.ContentType = "text/xml; charset=\"utf-8\"";
@@ -101,7 +101,7 @@ namespace lorleto
 
                 // Odpoveď z webservice - ktorú uložíme do Stringu
 
-                request = (HttpWebRequest)WebRequest.Create("https://adisrws.mfcr.cz/adistc/axis2/services/rozhraniCRPDPH.rozhraniCRPDPHSOAP");
+                request = (HttpWebRequest)WebRequest.Create(url);
 
                 request.Headers.Add("SOAPAction", "\"http://tempuri.org/Register\"");
                 request.ContentType = "text/xml; charset=\"utf-8\"";

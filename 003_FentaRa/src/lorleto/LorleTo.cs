@@ -40,9 +40,8 @@ namespace lorleto
             var parser = new FluentCommandLineParser();
             parser.Setup<string>('i', "xmlInputPath").Callback(record => argIpath = record);
             parser.Setup<string>('o', "xmlOutputPath").Callback(record => argOpath = record);
-            // Convert.ToBoolean accepts only "true" or "false" in any case. Other text throws
-            // during Parse, which runs outside the try below, so no log is written.
-            parser.Setup<string>('l', "log").Callback(record => { log = Convert.ToBoolean(record); });
+            // "true" in any case or "1" turns the log on; any other text leaves it off.
+            parser.Setup<string>('l', "log").Callback(record => { log = record.Trim() == "1" || record.Trim().ToLower() == "true"; });
             parser.Setup<string>('s', "sType").Callback(record => argStype = record);
             parser.Setup<string>('u', "destination").Callback(record => argDestination = record);
             parser.Setup<string>('d', "dic").Callback(record => argDic = record);
@@ -155,8 +154,7 @@ namespace lorleto
             }   
             catch(Exception e)
             {
-                // Errors are recorded only when logging is on. Otherwise the process ends with no
-                // log and no output file.
+                // Errors are recorded in the log when logging is on, and thrown on otherwise.
                 if (log == true)
                 {
                     StreamWriter sw = new StreamWriter(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\log.txt");
@@ -165,6 +163,10 @@ namespace lorleto
                     sw.WriteLine(e.Message);
                     sw.Close();
                     sw.Dispose();
+                }
+                else
+                {
+                    throw;
                 }
             }
         }
