@@ -180,6 +180,7 @@ namespace MailerService
                         XmlTextWriter writer = new XmlTextWriter(ResultPath, null);
                         writer.Formatting = Formatting.Indented;
                         logout.Save(writer);
+                        writer.Close();
                         System.IO.File.Delete(ConfigPath);
                         return;
                     }
@@ -195,6 +196,7 @@ namespace MailerService
                     XmlTextWriter writer = new XmlTextWriter(ResultPath, null);
                     writer.Formatting = Formatting.Indented;
                     logout.Save(writer);
+                    writer.Close();
                 }
             }
         }

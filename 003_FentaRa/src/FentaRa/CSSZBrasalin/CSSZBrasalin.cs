@@ -233,6 +233,7 @@ namespace FentaRa.CSSZBrasalin
 					XmlTextWriter xtw = new XmlTextWriter(ResultPath, null);
 					xtw.Formatting = Formatting.Indented;
 					xd.Save(xtw);
+					xtw.Close();
 
 				}
 

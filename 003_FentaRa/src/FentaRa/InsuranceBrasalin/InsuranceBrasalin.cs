@@ -141,6 +141,7 @@ namespace FentaRa.InsuranceBrasalin
                 // disk is sent.
                 StreamReader _sr2 = new StreamReader("messageToSend.xml", Encoding.GetEncoding(EncodingNode.Encoding));
                 string _xmlToSend = _sr2.ReadToEnd();
+                _sr2.Close();
 
 
 
@@ -186,6 +187,7 @@ namespace FentaRa.InsuranceBrasalin
                         + "</codeResult>");
                     XmlTextWriter _w1 = new XmlTextWriter(ResultPath, null); _w1.Formatting = Formatting.Indented;
                     ResultXmlOutput.Save(_w1);
+                    _w1.Close();
                 }
                 else
                 {

@@ -87,7 +87,7 @@ namespace FentaRa.ZIPBrasalin
                     // The result element carries the output archive path. Exceptions thrown above
                     // never reach this point; they propagate to Program.
                     _w1.WriteLine("<codeResult>"
-                        + "<result>" + zipFilePath + "</result >"
+                        + "<result>" + System.Security.SecurityElement.Escape(zipFilePath) + "</result >"
                         + "<datetime>" + DateTime.Now.ToString() + "</datetime>"
                 + "<version> " + UtilityClass.getRunningVersion()?.ToString() + " </version>"
                         + "</codeResult> "
@@ -114,6 +114,7 @@ namespace FentaRa.ZIPBrasalin
                         + "</codeResult>");
                     XmlTextWriter _w1 = new XmlTextWriter(ResultPath, null); _w1.Formatting = Formatting.Indented;
                     ResultXmlOutput.Save(_w1);
+                    _w1.Close();
                 }
                 else
                 {
