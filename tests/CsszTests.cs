@@ -10,7 +10,6 @@ namespace Tests
     /// FentaRa -a CSSZ against the gateway stand-in; tests/run made the gateway's key pair
     /// (GATEWAY_CER for -s) and the signer's certificate (SIGNER_SERIAL) in the store.
     /// </summary>
-    [Collection("Certificate store")] // Mono's key store is not safe for use by several processes at once
     public class CsszTests
     {
         static readonly string Gateway = Environment.GetEnvironmentVariable("STUB_URL") + "/cssz";

@@ -11,7 +11,6 @@ namespace Tests
     /// FentaRa -a INS against the insurer stand-in, which accepts only the signer certificate that
     /// tests/run made and put into Mono's CurrentUser "My" store.
     /// </summary>
-    [Collection("Certificate store")] // Mono's key store is not safe for use by several processes at once
     public class InsuranceTests
     {
         static XElement Send(string work, string certificate)
