@@ -642,6 +642,7 @@ namespace IxveDex
 					{
 						online = false;
 					}
+					response.Close();
 				}
 				catch // Exception caught
 				{

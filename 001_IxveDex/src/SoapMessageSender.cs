@@ -22,7 +22,7 @@ namespace IxveDex
             // This setting is process-wide and must be in place before the request is created.
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             // Accepts the server certificate only when no chain or name errors are reported.
-            ServicePointManager.ServerCertificateValidationCallback+= delegate (object mender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors) { return sslPolicyErrors == SslPolicyErrors.None; };
+            ServicePointManager.ServerCertificateValidationCallback = delegate (object mender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors) { return sslPolicyErrors == SslPolicyErrors.None; };
 
             Logger.LogMessage("SoapMessageSender.SendEETSoapMessage", "Natažení xml dokumentu s tržbou");
             XmlDocument document = new XmlDocument();
@@ -74,7 +74,8 @@ namespace IxveDex
             try
             {
                 Logger.LogMessage("SoapMessageSender.SendEETSoapMessage", "Čtení opovědi ze serveru");
-                responsestring = new StreamReader(response.GetResponseStream()).ReadToEnd();
+                using (response)
+                    responsestring = new StreamReader(response.GetResponseStream()).ReadToEnd();
 
             }
             catch (Exception e)

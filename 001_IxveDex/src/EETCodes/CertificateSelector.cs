@@ -19,12 +19,13 @@ namespace IxveDex.EETCodes
         public static X509Certificate2 GetCertificate(string certificateIndentification, bool manualCertificateSelection)
         {
             X509Certificate2 taxpayerCert = null;
+            X509Store sslStore = null;
 
             try
             {
                 Logger.LogMessage("CertificateSelector.GetCertificate", "Otevření certificate store, příprava certificate collections");
 
-                X509Store sslStore = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+                sslStore = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                 // OpenExistingOnly fails if the personal store does not exist instead of creating
                 // it.
                 sslStore.Open(OpenFlags.OpenExistingOnly);
@@ -101,14 +102,17 @@ namespace IxveDex.EETCodes
                         throw new Exception("Certifikát neobsahuje privátní klíč. Nelze podepsat zprávu.");
                     }
                 }
-                // Close runs only on success; on an exception the store is left to finalization.
-                sslStore.Close();
             }
             catch (Exception ex)
             {
                 // Every inner exception is rewrapped with only its message, so the original type
                 // and stack trace are lost to callers.
                 throw new Exception("Chyba při výběru certifikátu:" + ex.Message);
+            }
+            finally
+            {
+                if (sslStore != null)
+                    sslStore.Close();
             }
             return taxpayerCert;
         }

@@ -130,6 +130,7 @@ namespace IxveDex.EETCodes
             // be ASCII.
             byte[] data = Encoding.ASCII.GetBytes(buffer);
             string PKP = Convert.ToBase64String(exportRSApublicKey.SignData(data, CryptoConfig.CreateFromName("SHA256"))).Trim();
+            exportRSApublicKey.Clear();
 
             return PKP;
         }
