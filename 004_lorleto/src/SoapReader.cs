@@ -70,6 +70,7 @@ namespace lorleto
                 Stream output = response.GetResponseStream();
                 StreamReader reader = new StreamReader(output);
                 string responseString = reader.ReadToEnd();
+                response.Close();
 
                 // FileMode.Create overwrites any existing file at filePath.
                 FileStream stream1 = new FileStream(filePath, FileMode.Create, FileAccess.Write);
@@ -78,8 +79,6 @@ namespace lorleto
 
                 writer1.Close();
                 stream1.Close();
-
-                response.Close();
 
             }
 
@@ -118,6 +117,7 @@ namespace lorleto
                 Stream output = response.GetResponseStream();
                 StreamReader reader = new StreamReader(output);
                 string responseString = reader.ReadToEnd();
+                response.Close();
 
                 FileStream stream1 = new FileStream(filePath, FileMode.Create, FileAccess.Write);
                 StreamWriter writer1 = new StreamWriter(stream1);
@@ -125,8 +125,6 @@ namespace lorleto
 
                 writer1.Close();
                 stream1.Close();
-
-                response.Close();
 
             }
         }

@@ -79,6 +79,8 @@ namespace lorleto
                 StreamReader responseReader = new StreamReader(responseStream);
 
                 string response = responseReader.ReadToEnd();
+                wrResponse.Close();
+                sb.AppendLine("SoapReader saveResponse: Zavreni spojeni pro odpoved");
                 responseStream.Close();
                 responseStream.Dispose();
                 responseReader.Close();
@@ -105,8 +107,6 @@ namespace lorleto
                 sb.AppendLine("SoapReader saveResponse: Zavreni souboru");
                 outputFile.Dispose();
                 sb.AppendLine("SoapReader saveResponse: Uvolneni pameti");
-                wrResponse.Close();
-                sb.AppendLine("SoapReader saveResponse: Zavreni spojeni pro odpoved");
             }
             else
             {
@@ -151,6 +151,7 @@ namespace lorleto
 
                 StreamReader responseReader = new StreamReader(responseStream);
                 string response = responseReader.ReadToEnd();
+                wrResponse.Close();
                 
                 sb.AppendLine("SoapReader saveResponse: OK");
                 sb.AppendLine("SoapReader saveResponse: Zapis odpovedi do souboru: " + filePath);
@@ -164,7 +165,6 @@ namespace lorleto
 
                 outputFile.Close();
                 outputFile.Dispose();
-                wrResponse.Close();                
 
                 sb.AppendLine("SoapReader saveResponse: OK - Uvolneni pameti");
             }

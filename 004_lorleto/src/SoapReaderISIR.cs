@@ -71,6 +71,7 @@ namespace lorleto
             StreamReader responseReader = new StreamReader(responseStream);
 
             string response = responseReader.ReadToEnd();
+            wrResponse.Close();
 
             sb.AppendLine("SoapReaderISIR saveResponse: OK");
             sb.AppendLine("SoapReaderISIR saveResponse: Zapis odpovedi do souboru: " + outputFilePath);
@@ -85,7 +86,6 @@ namespace lorleto
 
             outputFile.Close();
             outputFile.Dispose();
-            wrResponse.Close();
 
             sb.AppendLine("SoapReaderISIR saveResponse: OK - Uvolneni pameti");            
         }

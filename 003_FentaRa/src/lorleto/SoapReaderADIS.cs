@@ -113,6 +113,8 @@ namespace lorleto
                 StreamReader rdr = new StreamReader(respStr);
 
                 string using_response = rdr.ReadToEnd();
+                resp.Close();
+                sb.AppendLine("SoapReader saveResponse: Zavreni spojeni pro odpoved");
                 respStr.Close();
                 respStr.Dispose();
                 rdr.Close();
@@ -138,8 +140,6 @@ namespace lorleto
                 sb.AppendLine("SoapReader saveResponse: Zavreni souboru");
                 objFilestream.Dispose();
                 sb.AppendLine("SoapReader saveResponse: Uvolneni pameti");
-                resp.Close();
-                sb.AppendLine("SoapReader saveResponse: Zavreni spojeni pro odpoved");
             }
             else
             {
@@ -186,6 +186,7 @@ namespace lorleto
                 StreamReader rdr = new StreamReader(respStr);
 
                 string using_response = rdr.ReadToEnd();
+                resp.Close();
 
                 sb.AppendLine("SoapReader saveResponse: OK");
                 sb.AppendLine("SoapReader saveResponse: Zapis odpovedi do souboru: " + filePath);
@@ -200,7 +201,6 @@ namespace lorleto
                 objStreamWriter.Dispose();
                 objFilestream.Close();
                 objFilestream.Dispose();
-                resp.Close();
                               
                 sb.AppendLine("SoapReader saveResponse: OK - Uvolneni pameti");
             }

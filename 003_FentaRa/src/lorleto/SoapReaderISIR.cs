@@ -78,6 +78,7 @@ namespace lorleto
                 StreamReader rdr = new StreamReader(respStr);
 
                 string using_response = rdr.ReadToEnd();
+                resp.Close();
 
                 sb.AppendLine("SoapReaderISIR saveResponse: OK");
                 sb.AppendLine("SoapReaderISIR saveResponse: Zapis odpovedi do souboru: " + outputFilePath);
@@ -92,7 +93,6 @@ namespace lorleto
                 objStreamWriter.Dispose();
                 objFilestream.Close();
                 objFilestream.Dispose();
-                resp.Close();
 
                 sb.AppendLine("SoapReaderISIR saveResponse: OK - Uvolneni pameti");
         }

@@ -58,6 +58,8 @@ namespace FentaRa.CSSZBrasalin
 
 				if (TypeOfMessage.Trim().ToLower() == "e")
 				{
+					if (csszCert == null)
+						throw new Exception("CSSZ Chyba: Zprávu nelze podepsat, služba nemá certifikát");
 					// The payload is encrypted to this gateway certificate, not to the signer's
 					// certificate.
 					X509Certificate2 ecert = new X509Certificate2(CSSZCertPath);

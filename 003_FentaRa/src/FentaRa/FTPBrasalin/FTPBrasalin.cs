@@ -85,9 +85,8 @@ namespace FentaRa.FTPBrasalin
 					byte[] data = File.ReadAllBytes(LocalFGilePath);
 					// ContentLength has to be set before GetRequestStream is called.
 					ftpWebRequest.ContentLength = data.Length;
-					Stream requestStream = ftpWebRequest.GetRequestStream();
-					requestStream.Write(data, 0, data.Length);
-					requestStream.Close();
+					using (Stream requestStream = ftpWebRequest.GetRequestStream())
+						requestStream.Write(data, 0, data.Length);
 					FtpWebResponse ftpResponse = (FtpWebResponse)ftpWebRequest.GetResponse();
 					// Unlike the SFTP branch, errors in this branch are not caught here and
 					// propagate to the caller.
@@ -95,10 +94,10 @@ namespace FentaRa.FTPBrasalin
 					{
 						StreamWriter sw = new StreamWriter(ResultPath);
 						sw.WriteLine("<codeResult><result>" + ftpResponse.StatusDescription + "</result >"+"<datetime>" + DateTime.Now.ToString() + "</datetime><version> " + MailerService.UtilityClasses.UtilityClass.getRunningVersion()?.ToString() + " </version><protocol>FTP</protocol></codeResult> ");
-						ftpResponse.Close();
 						sw.Close();
 						sw.Dispose();
 					}
+					ftpResponse.Close();
 				}
 				else
 				{

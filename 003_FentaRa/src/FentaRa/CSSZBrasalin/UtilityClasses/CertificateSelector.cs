@@ -15,10 +15,11 @@ namespace FentaRa.CSSZBrasalin.UtilityClasses
 		public static X509Certificate2 GetCertificate(string certificateIndentification, bool manualCertificateSelection)
 		{
 			X509Certificate2 Certificate = null;
+			X509Store MyStore = null;
 			try
 			{
 				Logger.LogMessage("CertificateSelector.GetCertificate", "Otevření certificate store, příprava certificate collections");
-				X509Store MyStore = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+				MyStore = new X509Store(StoreName.My, StoreLocation.CurrentUser);
 				MyStore.Open(OpenFlags.OpenExistingOnly);
 				X509Certificate2Collection SelectedCertificate = new X509Certificate2Collection();
 				X509Certificate2Collection MyCollection = MyStore.Certificates;
@@ -89,12 +90,16 @@ namespace FentaRa.CSSZBrasalin.UtilityClasses
 				}
 
 
-				MyStore.Close();
 			}
 			catch (Exception ex)
 			{
 
 				throw new Exception("Chyba při výběru certifikátu:" + ex.Message);
+			}
+			finally
+			{
+				if (MyStore != null)
+					MyStore.Close();
 			}
 
 

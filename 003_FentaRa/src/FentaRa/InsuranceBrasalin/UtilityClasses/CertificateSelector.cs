@@ -15,12 +15,13 @@ namespace FentaRa.InsuranceBrasalin.UtilityClasses
         public static X509Certificate2 GetCertificate(string certificateIndentification, bool manualCertificateSelection)
         {
             X509Certificate2 certToReturn = null;
+            X509Store store = null;
 
             try
             {
                 Logger.LogMessage("CertificateSelector.GetCertificate", "Otevření certificate store, příprava certificate collections");
 
-                X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+                store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                 // OpenExistingOnly fails rather than creating the store if it does not exist.
                 store.Open(OpenFlags.OpenExistingOnly);
 
@@ -96,8 +97,6 @@ namespace FentaRa.InsuranceBrasalin.UtilityClasses
                     }
                 }
 
-                store.Close();
-
 
             }
 
@@ -107,6 +106,11 @@ namespace FentaRa.InsuranceBrasalin.UtilityClasses
                 // inner exception or stack.
                 throw new Exception("Chyba při výběru certifikátu:" + ex.Message);
 
+            }
+            finally
+            {
+                if (store != null)
+                    store.Close();
             }
 
             return certToReturn;
