@@ -28,11 +28,13 @@ namespace Tests
             Assert.False(File.Exists(Path.Combine(work, "code.xml")));
         }
 
-        [Fact]
-        public void QrCodeWithOverlayDecodes()
+        [Theory]
+        [InlineData(200, "4")]
+        [InlineData(50, null)] // without overlayResizeScale the overlay keeps its size
+        public void QrCodeWithOverlayDecodes(int logoSize, string scale)
         {
             string work = Programs.NewWorkDir();
-            using (var logo = new Bitmap(200, 200))
+            using (var logo = new Bitmap(logoSize, logoSize))
             {
                 using (var graphics = Graphics.FromImage(logo))
                     graphics.Clear(Color.Red);
@@ -46,7 +48,7 @@ namespace Tests
                 new XElement("size", "400"),
                 new XElement("overlayPath", Path.Combine(work, "logo.png")),
                 new XElement("overlayOnTop", "1"),
-                new XElement("overlayResizeScale", "4")));
+                scale == null ? null : new XElement("overlayResizeScale", scale)));
 
             using (var image = new Bitmap(Path.Combine(work, "qr.bmp")))
             {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
 using Xunit;
@@ -12,12 +13,13 @@ namespace Tests
     /// </summary>
     public class MailTests
     {
-        static void Run(string program, string work)
+        static string Run(string program, string work, bool withResult = true)
         {
+            string[] result = withResult ? new[] { "-o", "result.xml" } : new string[0];
             if (program == "MailerService")
-                Programs.Run(Programs.MailerService, work, "-i", "job.xml", "-o", "result.xml");
+                return Programs.Run(Programs.MailerService, work, new[] { "-i", "job.xml" }.Concat(result).ToArray());
             else
-                Programs.Run(Programs.FentaRa, work, "-a", "MAIL", "-i", "job.xml", "-o", "result.xml");
+                return Programs.Run(Programs.FentaRa, work, new[] { "-a", "MAIL", "-i", "job.xml" }.Concat(result).ToArray());
         }
 
         static void WriteJob(string work, string subject, bool withPort)
@@ -90,6 +92,19 @@ namespace Tests
             Assert.Equal("Error", result.Element("result").Value);
             Assert.NotEqual("", result.Element("exception").Value.Trim());
             Assert.False(File.Exists(Path.Combine(work, "job.xml")));
+        }
+
+        [Theory]
+        [InlineData("MailerService")]
+        [InlineData("FentaRa")]
+        public void FailedJobWithoutResultPathIsNotSilent(string program)
+        {
+            string work = Programs.NewWorkDir();
+            WriteJob(work, "no port, no result", false);
+
+            string output = Run(program, work, false);
+
+            Assert.Contains("Unhandled Exception", output);
         }
     }
 }

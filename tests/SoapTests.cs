@@ -77,7 +77,7 @@ namespace Tests
             File.Delete(log);
             File.WriteAllText(Path.Combine(work, "request.xml"), "<broken>");
 
-            Programs.Run(Programs.FentaRa, work, "-a", "SOAP", "-i", "request.xml", "-u", Adis, "-o", "out.xml", "-l", "true");
+            Programs.Run(Programs.FentaRa, work, "-a", "SOAP", "-i", "request.xml", "-u", Adis, "-o", "out.xml", "-l", "1");
 
             Assert.Contains("Chyba programu", File.ReadAllText(log));
             Assert.False(File.Exists(Path.Combine(work, "out.xml")));
@@ -92,6 +92,18 @@ namespace Tests
 
             Assert.Equal("NE", Unreliable(work, "87654321"));
             Assert.Contains("Nalezen parametr DIC: 87654321", File.ReadAllText(Path.Combine(work, "log.txt")));
+        }
+
+        [Fact]
+        public void LorletoWithoutLogDoesNotHideRefusedRequest()
+        {
+            string work = Programs.NewWorkDir();
+            File.WriteAllText(Path.Combine(work, "request.xml"), "<broken>");
+
+            string output = Programs.Run(Programs.Lorleto, work, "ipath=request.xml", "destination=" + Adis, "opath=out.xml");
+
+            Assert.Contains("Unhandled Exception", output);
+            Assert.False(File.Exists(Path.Combine(work, "out.xml")));
         }
 
         [Fact]

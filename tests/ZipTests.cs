@@ -15,12 +15,12 @@ namespace Tests
             File.WriteAllText(Path.Combine(work, "data", "a.txt"), "first");
             File.WriteAllText(Path.Combine(work, "data", "b.txt"), "second");
             File.WriteAllText(Path.Combine(work, "zip.xml"),
-                "<ZIPConfig><FolderPathToZIP>data</FolderPathToZIP><OutputZIPFilePath>out.zip</OutputZIPFilePath><Password>secret</Password></ZIPConfig>");
+                "<ZIPConfig><FolderPathToZIP>data</FolderPathToZIP><OutputZIPFilePath>R&amp;D.zip</OutputZIPFilePath><Password>secret</Password></ZIPConfig>");
 
             Programs.Run(Programs.FentaRa, work, "-a", "ZIP", "-i", "zip.xml", "-o", "result.xml");
 
-            Assert.Contains("<result>out.zip</result >", File.ReadAllText(Path.Combine(work, "result.xml")));
-            using (var zip = ZipFile.Read(Path.Combine(work, "out.zip")))
+            Assert.Contains("<result>R&amp;D.zip</result >", File.ReadAllText(Path.Combine(work, "result.xml")));
+            using (var zip = ZipFile.Read(Path.Combine(work, "R&D.zip")))
             {
                 Assert.Equal(2, zip.Count);
                 foreach (var entry in zip)
