@@ -79,12 +79,12 @@ namespace lorleto
                 StreamReader responseReader = new StreamReader(responseStream);
 
                 string response = responseReader.ReadToEnd();
-                wrResponse.Close();
-                sb.AppendLine("SoapReader saveResponse: Zavreni spojeni pro odpoved");
                 responseStream.Close();
                 responseStream.Dispose();
                 responseReader.Close();
                 responseReader.Dispose();
+                wrResponse.Close();
+                sb.AppendLine("SoapReader saveResponse: Zavreni spojeni pro odpoved");
 
                 sb.AppendLine("SoapReader saveResponse: OK");
                 sb.AppendLine("SoapReader saveResponse: Vytvoreni souboru pro zapis:" + filePath);

@@ -113,12 +113,12 @@ namespace lorleto
                 StreamReader rdr = new StreamReader(respStr);
 
                 string using_response = rdr.ReadToEnd();
-                resp.Close();
-                sb.AppendLine("SoapReader saveResponse: Zavreni spojeni pro odpoved");
                 respStr.Close();
                 respStr.Dispose();
                 rdr.Close();
                 rdr.Dispose();
+                resp.Close();
+                sb.AppendLine("SoapReader saveResponse: Zavreni spojeni pro odpoved");
                 sb.AppendLine("SoapReader saveResponse: OK");
 
                 sb.AppendLine("SoapReader saveResponse: Vytvoreni souboru pro zapis:" + filePath);
