@@ -117,21 +117,21 @@ namespace FentaRa.InsuranceBrasalin
                 XmlToSignNode.AppendChild(_podpisElement);
 
                 // Výstup v tomto bodě nelze formátovat. Formátování se projeví na validování ZP -> Pad na chybu neznámé komunikace
-                StreamWriter _sw4 = new StreamWriter(new FileStream("messageToSend.xml", FileMode.Create, FileAccess.Write), Encoding.GetEncoding(EncodingNode.Encoding));
-                XmlTextWriter _writer4 = new XmlTextWriter(_sw4);
+                StreamWriter messageStreamWriter = new StreamWriter(new FileStream("messageToSend.xml", FileMode.Create, FileAccess.Write), Encoding.GetEncoding(EncodingNode.Encoding));
+                XmlTextWriter messageWriter = new XmlTextWriter(messageStreamWriter);
                 // The indented preview file is never sent.
-                XmlTextWriter _writer5 = new XmlTextWriter("messageToSend_nahled.xml", Encoding.GetEncoding(EncodingNode.Encoding));
-                _writer4.Formatting = Formatting.None;
-                _writer5.Formatting = Formatting.Indented;
-                // This must be set before Save(_sw4). XmlDocument.Save(TextWriter) indents when
-                // PreserveWhitespace is false.
+                XmlTextWriter previewWriter = new XmlTextWriter("messageToSend_nahled.xml", Encoding.GetEncoding(EncodingNode.Encoding));
+                messageWriter.Formatting = Formatting.None;
+                previewWriter.Formatting = Formatting.Indented;
+                // This must be set before Save(messageStreamWriter). XmlDocument.Save(TextWriter)
+                // indents when PreserveWhitespace is false.
                 XmlToProcess.PreserveWhitespace = true;
-                XmlToProcess.Save(_sw4); //Uložení do nového XML souboru pro kontrolu appendu
-                XmlToProcess.Save(_writer5); //Uložení do nového XML souboru pro kontrolu appendu
-                _writer4.Close();
-                _writer5.Close();
+                XmlToProcess.Save(messageStreamWriter); //Uložení do nového XML souboru pro kontrolu appendu
+                XmlToProcess.Save(previewWriter); //Uložení do nového XML souboru pro kontrolu appendu
+                messageWriter.Close();
+                previewWriter.Close();
 
-                _sw4.Close();
+                messageStreamWriter.Close();
 
 
                 #endregion
@@ -139,9 +139,9 @@ namespace FentaRa.InsuranceBrasalin
                 #region Odeslání podepsaného XML na zadanou URL a zpracování odpovědi
                 // The posted text is re-read from the saved file, so exactly what was written to
                 // disk is sent.
-                StreamReader _sr2 = new StreamReader("messageToSend.xml", Encoding.GetEncoding(EncodingNode.Encoding));
-                string _xmlToSend = _sr2.ReadToEnd();
-                _sr2.Close();
+                StreamReader messageReader = new StreamReader("messageToSend.xml", Encoding.GetEncoding(EncodingNode.Encoding));
+                string _xmlToSend = messageReader.ReadToEnd();
+                messageReader.Close();
 
 
 
@@ -168,8 +168,8 @@ namespace FentaRa.InsuranceBrasalin
                     ResponseXmlDocument.Normalize();
                     ResponseXmlDocument.Save(ResultPath);
                 }
-                _sr2.Close();
-                _sr2.Dispose();
+                messageReader.Close();
+                messageReader.Dispose();
                 #endregion
             }
             else
@@ -185,9 +185,9 @@ namespace FentaRa.InsuranceBrasalin
                         + "<datetime>" + DateTime.Now.ToString() + "</datetime>"
                         + "<version>" + UtilityClass.getRunningVersion()?.ToString() + "</version>"
                         + "</codeResult>");
-                    XmlTextWriter _w1 = new XmlTextWriter(ResultPath, null); _w1.Formatting = Formatting.Indented;
-                    ResultXmlOutput.Save(_w1);
-                    _w1.Close();
+                    XmlTextWriter writer = new XmlTextWriter(ResultPath, null); writer.Formatting = Formatting.Indented;
+                    ResultXmlOutput.Save(writer);
+                    writer.Close();
                 }
                 else
                 {

@@ -3,7 +3,6 @@ using System.Text;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using System.Security.Cryptography.X509Certificates;
 
 namespace FentaRa.InsuranceBrasalin.SigningClasses
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
-using System.Security.Cryptography.X509Certificates;
 
 namespace FentaRa.InsuranceBrasalin.UtilityClasses
 {
@@ -25,7 +24,7 @@ namespace FentaRa.InsuranceBrasalin.UtilityClasses
                 // OpenExistingOnly fails rather than creating the store if it does not exist.
                 store.Open(OpenFlags.OpenExistingOnly);
 
-                X509Certificate2Collection ColSifer = new X509Certificate2Collection();
+                X509Certificate2Collection SelectedCertificate = new X509Certificate2Collection();
 
                 X509Certificate2Collection coll = store.Certificates;
 
@@ -35,8 +34,8 @@ namespace FentaRa.InsuranceBrasalin.UtilityClasses
 
                     // Only certificates valid at this moment are offered. false means chain
                     // validity is not required.
-                    X509Certificate2Collection SelColEmirB = coll.Find(X509FindType.FindByTimeValid, DateTime.Now, false);
-                    ColSifer = X509Certificate2UI.SelectFromCollection(SelColEmirB, "Podpis", "Vyberte certifikát", X509SelectionFlag.SingleSelection);
+                    X509Certificate2Collection FilteredCollection = coll.Find(X509FindType.FindByTimeValid, DateTime.Now, false);
+                    SelectedCertificate = X509Certificate2UI.SelectFromCollection(FilteredCollection, "Podpis", "Vyberte certifikát", X509SelectionFlag.SingleSelection);
                     Logger.LogMessage("CertificateSelector.GetCertificate", "V pořádku vybráno");
 
                 }
@@ -80,13 +79,13 @@ namespace FentaRa.InsuranceBrasalin.UtilityClasses
                         throw new Exception("Nebyl nalezen žádný certifikát\r\n " +
                                     "Vyhledávaný certifikát: " + certificateIndentification);
                     }
-                    ColSifer.Add(_tempCert);
+                    SelectedCertificate.Add(_tempCert);
                 }
 
 
-                if (ColSifer != null && ColSifer.Count == 1)
+                if (SelectedCertificate != null && SelectedCertificate.Count == 1)
                 {
-                    certToReturn = ColSifer[0];
+                    certToReturn = SelectedCertificate[0];
                     Logger.LogMessage("CertificateSelector.GetCertificate", "Certifikát byl vybrán: " + string.Format("Nazev certifikátu={0}, Platnost do={1}, Vydavatel={2}", certToReturn.FriendlyName, certToReturn.GetExpirationDateString(), certToReturn.IssuerName.Name));
 
                     // Signing needs the private key, so a certificate without one is rejected here

@@ -17,19 +17,15 @@ namespace FentaRa.InsuranceBrasalin.UtilityClasses
         {
             string responseXml = "";
 
-            string _requestXml = requestXml;
-
-            string _destinationUrl = destinationUrl;
-
             using (var wb = new WebClient())
             {
                 wb.Encoding = encoding;
 
                 var data = new NameValueCollection();
-                data["request"] = _requestXml;
+                data["request"] = requestXml;
 
                 responseXml = encoding.GetString
-                    (wb.UploadValues(_destinationUrl, data));
+                    (wb.UploadValues(destinationUrl, data));
             }
 
             return responseXml;
@@ -58,9 +54,9 @@ namespace FentaRa.InsuranceBrasalin.UtilityClasses
                         // A non-2xx status throws HttpRequestException before any body is read.
                         response.EnsureSuccessStatusCode();
 
-                        using (HttpContent content2 = response.Content)
+                        using (HttpContent responseContent = response.Content)
                         {
-                            var responseString = await content2.ReadAsStringAsync();
+                            var responseString = await responseContent.ReadAsStringAsync();
 
                             return responseString;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.Reflection;
-using System.Text;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
 using System.Security.Cryptography.X509Certificates;
