@@ -37,9 +37,9 @@ namespace FentaRa
                                         + "</fentaRaResult>");
                 // With a null encoding, XmlTextWriter writes UTF-8 and omits the encoding
                 // attribute. The file goes to the current working directory.
-                System.Xml.XmlTextWriter _w1 = new System.Xml.XmlTextWriter("fentaRaError.xml", null); _w1.Formatting = System.Xml.Formatting.Indented;
-                ResultXmlOutput.Save(_w1);
-                _w1.Close();
+                System.Xml.XmlTextWriter writer = new System.Xml.XmlTextWriter("fentaRaError.xml", null); writer.Formatting = System.Xml.Formatting.Indented;
+                ResultXmlOutput.Save(writer);
+                writer.Close();
             }
             else
             {
@@ -75,9 +75,9 @@ namespace FentaRa
                                                 + "<version>" + GlobalClasses.GlobalUtilityClass.getRunningVersion()?.ToString() + "</version>"
                                                 + "<exceptionLog>" + System.Security.SecurityElement.Escape(GlobalClasses.GlobalUtilityClass.ExceptionStringBuilder.ToString()) + "</exceptionLog>"
                                                 + "</fentaRaResult>");
-                        System.Xml.XmlTextWriter _w1 = new System.Xml.XmlTextWriter("fentaRaError.xml", null); _w1.Formatting = System.Xml.Formatting.Indented;
-                        ResultXmlOutput.Save(_w1);
-                        _w1.Close();
+                        System.Xml.XmlTextWriter writer = new System.Xml.XmlTextWriter("fentaRaError.xml", null); writer.Formatting = System.Xml.Formatting.Indented;
+                        ResultXmlOutput.Save(writer);
+                        writer.Close();
 
                         return;
                     }
@@ -97,9 +97,9 @@ namespace FentaRa
                                                 + "<version>" + GlobalClasses.GlobalUtilityClass.getRunningVersion()?.ToString() + "</version>"
                                                 + "<exceptionLog>" + System.Security.SecurityElement.Escape(GlobalClasses.GlobalUtilityClass.ExceptionStringBuilder.ToString()) + "</exceptionLog>"
                                                 + "</fentaRaResult>");
-                        System.Xml.XmlTextWriter _w1 = new System.Xml.XmlTextWriter("fentaRaError.xml", null); _w1.Formatting = System.Xml.Formatting.Indented;
-                        ResultXmlOutput.Save(_w1);
-                        _w1.Close();
+                        System.Xml.XmlTextWriter writer = new System.Xml.XmlTextWriter("fentaRaError.xml", null); writer.Formatting = System.Xml.Formatting.Indented;
+                        ResultXmlOutput.Save(writer);
+                        writer.Close();
 
                         return;
                     }
@@ -119,9 +119,9 @@ namespace FentaRa
                                                 + "<version>" + GlobalClasses.GlobalUtilityClass.getRunningVersion()?.ToString() + "</version>"
                                                 + "<exceptionLog>" + System.Security.SecurityElement.Escape(GlobalClasses.GlobalUtilityClass.ExceptionStringBuilder.ToString()) + "</exceptionLog>"
                                                 + "</fentaRaResult>");
-                        System.Xml.XmlTextWriter _w1 = new System.Xml.XmlTextWriter("fentaRaError.xml", null); _w1.Formatting = System.Xml.Formatting.Indented;
-                        ResultXmlOutput.Save(_w1);
-                        _w1.Close();
+                        System.Xml.XmlTextWriter writer = new System.Xml.XmlTextWriter("fentaRaError.xml", null); writer.Formatting = System.Xml.Formatting.Indented;
+                        ResultXmlOutput.Save(writer);
+                        writer.Close();
 
                         return;
                     }
@@ -141,9 +141,9 @@ namespace FentaRa
                                                 + "<version>" + GlobalClasses.GlobalUtilityClass.getRunningVersion()?.ToString() + "</version>"
                                                 + "<exceptionLog>" + System.Security.SecurityElement.Escape(GlobalClasses.GlobalUtilityClass.ExceptionStringBuilder.ToString()) + "</exceptionLog>"
                                                 + "</fentaRaResult>");
-                        System.Xml.XmlTextWriter _w1 = new System.Xml.XmlTextWriter("fentaRaError.xml", null); _w1.Formatting = System.Xml.Formatting.Indented;
-                        ResultXmlOutput.Save(_w1);
-                        _w1.Close();
+                        System.Xml.XmlTextWriter writer = new System.Xml.XmlTextWriter("fentaRaError.xml", null); writer.Formatting = System.Xml.Formatting.Indented;
+                        ResultXmlOutput.Save(writer);
+                        writer.Close();
 
                         return;
                     }
@@ -159,9 +159,9 @@ namespace FentaRa
                                             + "<version>" + GlobalClasses.GlobalUtilityClass.getRunningVersion()?.ToString() + "</version>"
                                             + "<exceptionLog>" + GlobalClasses.GlobalUtilityClass.ExceptionStringBuilder.ToString() + "</exceptionLog>"
                                             + "</fentaRaResult>");
-                    System.Xml.XmlTextWriter _w1 = new System.Xml.XmlTextWriter("fentaRaError.xml", null); _w1.Formatting = System.Xml.Formatting.Indented;
-                    ResultXmlOutput.Save(_w1);
-                    _w1.Close();
+                    System.Xml.XmlTextWriter writer = new System.Xml.XmlTextWriter("fentaRaError.xml", null); writer.Formatting = System.Xml.Formatting.Indented;
+                    ResultXmlOutput.Save(writer);
+                    writer.Close();
                 }
             }
         }

@@ -26,7 +26,7 @@ namespace FentaRa.FTPBrasalin
 			string login = "";
 			string pwd = "";
 			string URL = "";
-			string LocalFGilePath = "";
+			string LocalFilePath = "";
 			string FTPFilePath = "";
 			int useSFTP = 0;
 			var p = new FluentCommandLineParser();
@@ -55,7 +55,7 @@ namespace FentaRa.FTPBrasalin
 							pwd = d.Value;
 
 						if (d.Name == "LocalFilePath")
-							LocalFGilePath = d.Value;
+							LocalFilePath = d.Value;
 
 						if (d.Name == "FTPFilePath")
 							FTPFilePath = d.Value;
@@ -82,7 +82,7 @@ namespace FentaRa.FTPBrasalin
 						{ return sslPolicyErrors == SslPolicyErrors.None; };
 					NetworkCredential networkCredential = new NetworkCredential(login, pwd);
 					ftpWebRequest.Credentials = networkCredential;
-					byte[] data = File.ReadAllBytes(LocalFGilePath);
+					byte[] data = File.ReadAllBytes(LocalFilePath);
 					// ContentLength has to be set before GetRequestStream is called.
 					ftpWebRequest.ContentLength = data.Length;
 					using (Stream requestStream = ftpWebRequest.GetRequestStream())
@@ -109,7 +109,7 @@ namespace FentaRa.FTPBrasalin
 						using (SftpClient client = new SftpClient(getSftpConnectionUsingPassword(URL, login, 22, pwd)))
 						{
 							client.Connect();
-							using (FileStream fs = new FileStream(LocalFGilePath, FileMode.Open))
+							using (FileStream fs = new FileStream(LocalFilePath, FileMode.Open))
 							{
 								// The upload is sent in 1024-byte chunks.
 								client.BufferSize = 1024;
@@ -174,11 +174,11 @@ namespace FentaRa.FTPBrasalin
 		/// <param name="host">Host Name/IP Address of the server.</param>
 		/// <param name="username">User name</param>
 		/// <param name="port">Port Number</param>
-		/// <param name="publicKeyPath">Path to the private key file</param>
+		/// <param name="privateKeyPath">Path to the private key file</param>
 		/// <returns>SFTP connection information.</returns>
-		public static ConnectionInfo getSftpConnectionUsingPublicKey(string host, string username, int port, string publicKeyPath)
+		public static ConnectionInfo getSftpConnectionUsingPublicKey(string host, string username, int port, string privateKeyPath)
 		{
-			return new ConnectionInfo(host, port, username, privateKeyObject(username, publicKeyPath));
+			return new ConnectionInfo(host, port, username, privateKeyObject(username, privateKeyPath));
 		}
 		/// <summary>
 		/// Returns SFTP connection info using the username, password and port.
@@ -198,11 +198,11 @@ namespace FentaRa.FTPBrasalin
 		/// Returns the authentication methods using the username and private key file.
 		/// </summary>
 		/// <param name="username">User name</param>
-		/// <param name="publicKeyPath">Path to the private key file</param>
+		/// <param name="privateKeyPath">Path to the private key file</param>
 		/// <returns>Private key authentication methods.</returns>
-		private static AuthenticationMethod[] privateKeyObject(string username, string publicKeyPath)
+		private static AuthenticationMethod[] privateKeyObject(string username, string privateKeyPath)
 		{
-			PrivateKeyFile key = new PrivateKeyFile(publicKeyPath);
+			PrivateKeyFile key = new PrivateKeyFile(privateKeyPath);
 			PrivateKeyAuthenticationMethod privateKeyAuthenticationMethod = new PrivateKeyAuthenticationMethod(username, new PrivateKeyFile[] { key });
 			return new AuthenticationMethod[] { privateKeyAuthenticationMethod };
 		}

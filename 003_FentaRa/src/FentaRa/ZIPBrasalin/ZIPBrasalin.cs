@@ -83,17 +83,17 @@ namespace FentaRa.ZIPBrasalin
                 //Zápis výsledku
                 if (ResultPath.Length > 0)
                 {
-                    StreamWriter _w1 = new StreamWriter(ResultPath);
+                    StreamWriter writer = new StreamWriter(ResultPath);
                     // The result element carries the output archive path. Exceptions thrown above
                     // never reach this point; they propagate to Program.
-                    _w1.WriteLine("<codeResult>"
+                    writer.WriteLine("<codeResult>"
                         + "<result>" + System.Security.SecurityElement.Escape(zipFilePath) + "</result >"
                         + "<datetime>" + DateTime.Now.ToString() + "</datetime>"
                 + "<version> " + UtilityClass.getRunningVersion()?.ToString() + " </version>"
                         + "</codeResult> "
                         );
-                    _w1.Close();
-                    _w1.Dispose();
+                    writer.Close();
+                    writer.Dispose();
                 }
 
 
@@ -112,9 +112,9 @@ namespace FentaRa.ZIPBrasalin
                         + "<datetime>" + DateTime.Now.ToString() + "</datetime>"
                 + "<version>" + UtilityClass.getRunningVersion()?.ToString() + "</version>"
                         + "</codeResult>");
-                    XmlTextWriter _w1 = new XmlTextWriter(ResultPath, null); _w1.Formatting = Formatting.Indented;
-                    ResultXmlOutput.Save(_w1);
-                    _w1.Close();
+                    XmlTextWriter writer = new XmlTextWriter(ResultPath, null); writer.Formatting = Formatting.Indented;
+                    ResultXmlOutput.Save(writer);
+                    writer.Close();
                 }
                 else
                 {
