@@ -103,17 +103,17 @@ namespace FentaRa.CSSZBrasalin
 
 					//Create UnderlyingTransferMessageGovTalk
 					XDocument transferUnderlyingGovTalk = XDocument.Load("govtalk.xml");
-					string underlyingStringMsgPart1 = transferUnderlyingGovTalk.ToString();
+					string govTalkMessage = transferUnderlyingGovTalk.ToString();
 					// govtalk.xml is read from the working directory and must contain both the
 					// SignatureHere and DataHere placeholders.
-					underlyingStringMsgPart1 = underlyingStringMsgPart1.Replace("SignatureHere", _signatureBase64String).Replace("DataHere", _transferMessageBase64String);
+					govTalkMessage = govTalkMessage.Replace("SignatureHere", _signatureBase64String).Replace("DataHere", _transferMessageBase64String);
 
 
 					// A copy of the outgoing envelope is kept in the working directory and is
 					// overwritten on each run.
-					File.WriteAllText("MessageForCSSZ.xml", underlyingStringMsgPart1);
+					File.WriteAllText("MessageForCSSZ.xml", govTalkMessage);
 					string uri = CSSZUrl + "/submission";
-					string responseXMLstring = UtilityClasses.UtilityClass.GetReponse(underlyingStringMsgPart1, uri);
+					string responseXMLstring = UtilityClasses.UtilityClass.GetReponse(govTalkMessage, uri);
 					// The response must be well-formed XML. Otherwise Parse throws and nothing is
 					// saved.
 					XDocument responseXMLDocument = XDocument.Parse(responseXMLstring);
@@ -153,8 +153,7 @@ namespace FentaRa.CSSZBrasalin
 						}
 
 						GlobalUtilityClass.ExceptionStringBuilder.AppendLine(string.Format("{0} # {1}", DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"), "CSSZBrasalin: Převádím zprávu na byte array z Base64"));
-						string dataStringWChar = Data.Value;
-						byte[] dataBytes = Convert.FromBase64String(dataStringWChar);
+						byte[] dataBytes = Convert.FromBase64String(Data.Value);
 
 						// Decryption must precede decompression, the reverse of the submit order.
 						if (atts.Contains("encryptionalgorithm"))
@@ -181,7 +180,7 @@ namespace FentaRa.CSSZBrasalin
 						}
 
 						GlobalUtilityClass.ExceptionStringBuilder.AppendLine(string.Format("{0} # {1}", DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"), "CSSZBrasalin: Převádím zprávu z byte array do řetězec"));
-						returnMessage = System.Text.Encoding.UTF8.GetString(dataBytes).ToString();
+						returnMessage = System.Text.Encoding.UTF8.GetString(dataBytes);
 						// An empty payload adds nothing. A non-empty payload must be a single XML
 						// element, or XElement.Parse throws.
 						if (returnMessage.Length > 0)

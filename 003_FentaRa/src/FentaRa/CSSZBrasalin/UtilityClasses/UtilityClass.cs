@@ -134,7 +134,7 @@ namespace FentaRa.CSSZBrasalin.UtilityClasses
 			return new byte[0];
 		}
 
-		public static byte[] Decrypt(ref byte[] data, ref X509Certificate2 signer)
+		public static byte[] Decrypt(ref byte[] data, ref X509Certificate2 recipient)
 		{
 			// Empty input returns an empty array without decoding.
 			if (data.Length < 1)
@@ -142,14 +142,14 @@ namespace FentaRa.CSSZBrasalin.UtilityClasses
 
 			Console.WriteLine("Decrypting");
 			EnvelopedCms envelopedCms = new EnvelopedCms();
-			envelopedCms.Certificates.Add(signer);
+			envelopedCms.Certificates.Add(recipient);
 			envelopedCms.Decode(data);
 
 			try
 			{
 				// The recipient's certificate, with its private key, is handed to Decrypt as its
 				// extra store.
-				envelopedCms.Decrypt(new X509Certificate2Collection(signer));
+				envelopedCms.Decrypt(new X509Certificate2Collection(recipient));
 			}
 			catch (Exception ex)
 			{
