@@ -63,75 +63,75 @@ namespace MailerService
 
                     // When an element appears more than once the last one read wins, since each
                     // match overwrites the value.
-                    foreach (XElement smtpElement in xmlDocument.Descendants("message"))
+                    foreach (XElement section in xmlDocument.Descendants("message"))
                     {
                         // Descendants walks all nested levels, so a matching name deeper inside
                         // message is also picked up.
-                        foreach (XElement smtpElement1 in smtpElement.Descendants())
+                        foreach (XElement element in section.Descendants())
                         {
-                            if (smtpElement1.Name == "from")
+                            if (element.Name == "from")
                             {
-                                sFrom = smtpElement1.Value;
+                                sFrom = element.Value;
                             }
-                            if (smtpElement1.Name == "to")
+                            if (element.Name == "to")
                             {
-                                sTo = smtpElement1.Value;
+                                sTo = element.Value;
                             }
-                            if(smtpElement1.Name=="cc")
-                                sCC= smtpElement1.Value;
-                            if (smtpElement1.Name == "answerRequired")
+                            if(element.Name=="cc")
+                                sCC= element.Value;
+                            if (element.Name == "answerRequired")
                             {
                                 // Convert.ToBoolean accepts only "true" or "false" in any case;
                                 // other text throws and lands in the catch.
-                                bAnswerRequired = Convert.ToBoolean(smtpElement1.Value);
+                                bAnswerRequired = Convert.ToBoolean(element.Value);
                             }
-                            if (smtpElement1.Name == "subject")
+                            if (element.Name == "subject")
                             {
-                                sSubject = smtpElement1.Value;
+                                sSubject = element.Value;
                             }
-                            if (smtpElement1.Name == "body")
+                            if (element.Name == "body")
                             {
-                                sBody = smtpElement1.Value;
+                                sBody = element.Value;
                             }
                         }
                     }
-                    foreach (XElement smtpElement in xmlDocument.Descendants("smtp"))
+                    foreach (XElement section in xmlDocument.Descendants("smtp"))
                     {
-                        foreach (XElement smtpElement1 in smtpElement.Descendants())
+                        foreach (XElement element in section.Descendants())
                         {
-                            if (smtpElement1.Name == "host")
+                            if (element.Name == "host")
                             {
-                                sHost = smtpElement1.Value;
+                                sHost = element.Value;
                             }
-                            if (smtpElement1.Name == "port")
+                            if (element.Name == "port")
                             {
-                                iPort = Convert.ToInt32(smtpElement1.Value);
+                                iPort = Convert.ToInt32(element.Value);
                             }
-                            if (smtpElement1.Name == "login")
+                            if (element.Name == "login")
                             {
-                                sLogin = smtpElement1.Value;
+                                sLogin = element.Value;
                             }
-                            if (smtpElement1.Name == "password")
+                            if (element.Name == "password")
                             {
-                                sPassword = smtpElement1.Value;
+                                sPassword = element.Value;
                             }
-                            if (smtpElement1.Name == "ssl")
+                            if (element.Name == "ssl")
                             {
-                                bSSL = Convert.ToBoolean(smtpElement1.Value);
+                                bSSL = Convert.ToBoolean(element.Value);
                             }
-                            if (smtpElement1.Name == "timeout")
+                            if (element.Name == "timeout")
                             {
-                                iTimeout = Convert.ToInt32(smtpElement1.Value);
+                                iTimeout = Convert.ToInt32(element.Value);
                             }
                         }
                     }
                     // Every descendant of attachments counts as a file path, whatever its element
                     // name.
-                    foreach (XElement smtpElement in xmlDocument.Descendants("attachments"))
+                    foreach (XElement section in xmlDocument.Descendants("attachments"))
                     {
-                        foreach (XElement smtpElement1 in smtpElement.Descendants())
+                        foreach (XElement element in section.Descendants())
                         {
-                            lstAttachment.Add(smtpElement1.Value.ToString());
+                            lstAttachment.Add(element.Value);
                         }
                     }
                     smtpClient = new SmtpClient();

@@ -103,7 +103,7 @@ namespace MailerService
                         // name.
                         foreach (var attachment in attachments.Descendants())
                         {
-                            listofAttachments.Add(attachment.Value.ToString());
+                            listofAttachments.Add(attachment.Value);
                         }
                     }
 

@@ -158,10 +158,10 @@ namespace QRBrasalin
                         // DateTime.Now.ToString() uses the current culture, so the datetime format
                         // in the report depends on machine settings.
                         qrOut.LoadXml("<codeResult><result>Success</result><exception></exception><datetime>" + DateTime.Now.ToString() + "</datetime><version>" + UtilityClass.getRunningVersion() + "</version></codeResult>");
-                        XmlTextWriter writer2 = new XmlTextWriter(ResultPath, null);
-                        writer2.Formatting = Formatting.Indented;
-                        qrOut.Save(writer2);
-                        writer2.Close();
+                        XmlTextWriter resultWriter = new XmlTextWriter(ResultPath, null);
+                        resultWriter.Formatting = Formatting.Indented;
+                        qrOut.Save(resultWriter);
+                        resultWriter.Close();
                     }
 
                     // The job file is deleted only after success; on error it is kept.
@@ -176,10 +176,10 @@ namespace QRBrasalin
                         // The message is escaped so that characters such as < or & in it cannot
                         // make LoadXml fail.
                         logout.LoadXml("<codeResult><result>Error</result><exception>" + SecurityElement.Escape(ex.Message) + "</exception> <datetime>" + DateTime.Now.ToString() + "</datetime><version>" + UtilityClass.getRunningVersion() + "</version></codeResult>");
-                        XmlTextWriter writer2 = new XmlTextWriter(ResultPath, null);
-                        writer2.Formatting = Formatting.Indented;
-                        logout.Save(writer2);
-                        writer2.Close();
+                        XmlTextWriter resultWriter = new XmlTextWriter(ResultPath, null);
+                        resultWriter.Formatting = Formatting.Indented;
+                        logout.Save(resultWriter);
+                        resultWriter.Close();
                         return;
                     }
                 }
@@ -190,10 +190,10 @@ namespace QRBrasalin
                 {
                     XmlDocument logout = new XmlDocument();
                     logout.LoadXml("<codeResult><result>Error</result><exception>" + result.ErrorText + "</exception> <datetime>" + DateTime.Now.ToString() + "</datetime><version>" + UtilityClass.getRunningVersion() + "</version></codeResult>");
-                    XmlTextWriter writer2 = new XmlTextWriter(ResultPath, null);
-                    writer2.Formatting = Formatting.Indented;
-                    logout.Save(writer2);
-                    writer2.Close();
+                    XmlTextWriter resultWriter = new XmlTextWriter(ResultPath, null);
+                    resultWriter.Formatting = Formatting.Indented;
+                    logout.Save(resultWriter);
+                    resultWriter.Close();
                 }
             }
         }
