@@ -46,7 +46,7 @@ namespace lorleto
 
                 // The tax ID goes into the dic element verbatim, so it must already be valid XML
                 // text.
-                Req = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body><StatusNespolehlivyPlatceRequest xmlns=\"http://adis.mfcr.cz/rozhraniCRPDPH/\"><dic>" + DIC.ToString() + "</dic></StatusNespolehlivyPlatceRequest></soapenv:Body></soapenv:Envelope>";
+                Req = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body><StatusNespolehlivyPlatceRequest xmlns=\"http://adis.mfcr.cz/rozhraniCRPDPH/\"><dic>" + DIC + "</dic></StatusNespolehlivyPlatceRequest></soapenv:Body></soapenv:Envelope>";
 
                 HttpWebRequest request = (HttpWebRequest) WebRequest.Create(url);
 
@@ -73,12 +73,12 @@ namespace lorleto
                 response.Close();
 
                 // FileMode.Create overwrites any existing file at filePath.
-                FileStream stream1 = new FileStream(filePath, FileMode.Create, FileAccess.Write);
-                StreamWriter writer1 = new StreamWriter(stream1);
-                writer1.Write(responseString.ToString());
+                FileStream outputFile = new FileStream(filePath, FileMode.Create, FileAccess.Write);
+                StreamWriter outputWriter = new StreamWriter(outputFile);
+                outputWriter.Write(responseString);
 
-                writer1.Close();
-                stream1.Close();
+                outputWriter.Close();
+                outputFile.Close();
 
             }
 
@@ -87,16 +87,15 @@ namespace lorleto
                 string Req = "";
                 HttpWebRequest request;
 
-                FileStream input1 = input;
-                StreamReader reader1 = new StreamReader(input1);
-                Req = reader1.ReadToEnd();
+                StreamReader inputReader = new StreamReader(input);
+                Req = inputReader.ReadToEnd();
                 // Echoes the raw request to the console before it is sent.
                 Console.WriteLine(Req);
 
-                reader1.Close();
+                inputReader.Close();
                 // This closes the stream opened by the constructor, so a second call on the same
                 // file-mode instance fails.
-                input1.Close();
+                input.Close();
 
                 // Odpoveď z webservice - ktorú uložíme do Stringu
 
@@ -119,12 +118,12 @@ namespace lorleto
                 string responseString = reader.ReadToEnd();
                 response.Close();
 
-                FileStream stream1 = new FileStream(filePath, FileMode.Create, FileAccess.Write);
-                StreamWriter writer1 = new StreamWriter(stream1);
-                writer1.Write(responseString.ToString());
+                FileStream outputFile = new FileStream(filePath, FileMode.Create, FileAccess.Write);
+                StreamWriter outputWriter = new StreamWriter(outputFile);
+                outputWriter.Write(responseString);
 
-                writer1.Close();
-                stream1.Close();
+                outputWriter.Close();
+                outputFile.Close();
 
             }
         }

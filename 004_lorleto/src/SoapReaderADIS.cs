@@ -48,9 +48,7 @@ namespace lorleto
             if (insertedDIC)
             {
                 sb.AppendLine("SoapReader saveResponse: vytvoreni pozadavku na zaklade vlozeneho DIC");
-                string request = "";
-
-                request = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body><StatusNespolehlivyPlatceRequest xmlns=\"http://adis.mfcr.cz/rozhraniCRPDPH/\"><dic>" + DIC.ToString() + "</dic></StatusNespolehlivyPlatceRequest></soapenv:Body></soapenv:Envelope>";
+                string request = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body><StatusNespolehlivyPlatceRequest xmlns=\"http://adis.mfcr.cz/rozhraniCRPDPH/\"><dic>" + DIC + "</dic></StatusNespolehlivyPlatceRequest></soapenv:Body></soapenv:Envelope>";
 
                 sb.AppendLine("SoapReader saveResponse: Vytvoreni HttpWebRequest");
 
@@ -112,8 +110,6 @@ namespace lorleto
             {
                 sb.AppendLine("SoapReader saveResponse: vytvoreni pozadavku na zaklade vlozeneho souboru");
                 sb.AppendLine("SoapReader saveResponse: Otevreni souboru s pozadavkem");
-                FileStream input = this.input;
-                
                 sb.AppendLine("SoapReader saveResponse: Napojeni se na soubor s pozadavkem");
                 StreamReader inputStream = new StreamReader(input);
                 string request;

@@ -28,8 +28,6 @@ namespace lorleto
         {
             sb.AppendLine("SoapReaderISIR saveResponse: vytvoreni pozadavku na zaklade vlozeneho souboru");
             sb.AppendLine("SoapReaderISIR saveResponse: Otevreni souboru s pozadavkem");
-            FileStream input = this.input;
-
             sb.AppendLine("SoapReaderISIR saveResponse: Napojeni se na soubor s pozadavkem");
             StreamReader inputStream = new StreamReader(input);
             string request;            

@@ -52,7 +52,6 @@ namespace lorleto
             {
                 if (log == true)
                 {
-                    log = true;
                     sb.AppendLine("Log ON");
                 }
 
@@ -94,9 +93,8 @@ namespace lorleto
                 else if (argDic.Length > 0 && serviceType.ToUpper().Trim() != "ISIR")
                 {
                     insertedXMLFile = false;
-                    string insertedDIC = argDic;
-                    sb.AppendLine("Nalezen parametr DIC: " + insertedDIC);
-                    sr = new SoapReaderADIS(insertedDIC, url_path, true, sb);
+                    sb.AppendLine("Nalezen parametr DIC: " + argDic);
+                    sr = new SoapReaderADIS(argDic, url_path, true, sb);
                 }
             }
 

@@ -74,8 +74,7 @@ namespace lorleto
             if (insertedDIC)
             {
                 sb.AppendLine("SoapReader saveResponse: vytvoreni pozadavku na zaklade vlozeneho DIC");
-                string request = "";
-                request = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body><StatusNespolehlivyPlatceRequest xmlns=\"http://adis.mfcr.cz/rozhraniCRPDPH/\"><dic>" + DIC.ToString() + "</dic></StatusNespolehlivyPlatceRequest></soapenv:Body></soapenv:Envelope>";
+                string request = "<soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body><StatusNespolehlivyPlatceRequest xmlns=\"http://adis.mfcr.cz/rozhraniCRPDPH/\"><dic>" + DIC + "</dic></StatusNespolehlivyPlatceRequest></soapenv:Body></soapenv:Envelope>";
 
                 sb.AppendLine("SoapReader saveResponse: Vytvoreni HttpWebRequest");
                 var req = (HttpWebRequest)WebRequest.Create(url);
@@ -112,7 +111,7 @@ namespace lorleto
                 sb.AppendLine("SoapReader saveResponse: Cteni odpovedi");
                 StreamReader rdr = new StreamReader(respStr);
 
-                string using_response = rdr.ReadToEnd();
+                string responseString = rdr.ReadToEnd();
                 respStr.Close();
                 respStr.Dispose();
                 rdr.Close();
@@ -128,7 +127,7 @@ namespace lorleto
                 FileStream objFilestream = new FileStream(filePath, FileMode.Create, FileAccess.Write);
                 sb.AppendLine("SoapReader saveResponse: Zapsani dat do souboru");
                 StreamWriter objStreamWriter = new StreamWriter(objFilestream);
-                objStreamWriter.Write(using_response);
+                objStreamWriter.Write(responseString);
                 sb.AppendLine("SoapReader saveResponse: OK");
 
                 // write to and close the file
@@ -147,16 +146,15 @@ namespace lorleto
                 sb.AppendLine("SoapReader saveResponse: Otevreni souboru s pozadavkem");
                 // input was opened by the constructor. It is read once here and then disposed, so
                 // a second call on the same instance in file mode throws.
-                var vstup = input;
                 sb.AppendLine("SoapReader saveResponse: Napojeni se na soubor s pozadavkem");
-                StreamReader SR = new StreamReader(vstup);
+                StreamReader SR = new StreamReader(input);
                 sb.AppendLine("SoapReader saveResponse: Cteni souboru az do konce");
                 string request = SR.ReadToEnd();
                 sb.AppendLine("SoapReader saveResponse: Uzavreni filestreamu a readeru");
                 SR.Close();
                 SR.Dispose();
-                vstup.Close();
-                vstup.Dispose();
+                input.Close();
+                input.Dispose();
                 sb.AppendLine("SoapReader saveResponse: OK");
 
                 // Create POST HTTP request
@@ -185,7 +183,7 @@ namespace lorleto
                 Stream respStr = resp.GetResponseStream();
                 StreamReader rdr = new StreamReader(respStr);
 
-                string using_response = rdr.ReadToEnd();
+                string responseString = rdr.ReadToEnd();
                 resp.Close();
 
                 sb.AppendLine("SoapReader saveResponse: OK");
@@ -196,7 +194,7 @@ namespace lorleto
                 StreamWriter objStreamWriter = new StreamWriter(objFilestream);
 
                 // write to and close the file
-                objStreamWriter.Write(using_response);
+                objStreamWriter.Write(responseString);
                 objStreamWriter.Close();
                 objStreamWriter.Dispose();
                 objFilestream.Close();

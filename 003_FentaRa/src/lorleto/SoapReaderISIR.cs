@@ -36,16 +36,15 @@ namespace lorleto
         {
                 sb.AppendLine("SoapReaderISIR saveResponse: vytvoreni pozadavku na zaklade vlozeneho souboru");
                 sb.AppendLine("SoapReaderISIR saveResponse: Otevreni souboru s pozadavkem");
-                var vstup = input;
                 sb.AppendLine("SoapReaderISIR saveResponse: Napojeni se na soubor s pozadavkem");
-                StreamReader SR = new StreamReader(vstup);
+                StreamReader SR = new StreamReader(input);
                 sb.AppendLine("SoapReaderISIR saveResponse: Cteni souboru az do konce");
                 string request = SR.ReadToEnd();
                 sb.AppendLine("SoapReaderISIR saveResponse: Uzavreni filestreamu a readeru");
                 SR.Close();
                 SR.Dispose();
-                vstup.Close();
-                vstup.Dispose();
+                input.Close();
+                input.Dispose();
                 sb.AppendLine("SoapReaderISIR saveResponse: OK");
 
                 // Create POST HTTP request
@@ -77,7 +76,7 @@ namespace lorleto
                 Stream respStr = resp.GetResponseStream();
                 StreamReader rdr = new StreamReader(respStr);
 
-                string using_response = rdr.ReadToEnd();
+                string responseString = rdr.ReadToEnd();
                 resp.Close();
 
                 sb.AppendLine("SoapReaderISIR saveResponse: OK");
@@ -88,7 +87,7 @@ namespace lorleto
                 StreamWriter objStreamWriter = new StreamWriter(objFilestream);
 
                 // write to and close the file
-                objStreamWriter.Write(using_response);
+                objStreamWriter.Write(responseString);
                 objStreamWriter.Close();
                 objStreamWriter.Dispose();
                 objFilestream.Close();
