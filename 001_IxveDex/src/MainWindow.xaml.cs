@@ -114,7 +114,7 @@ namespace IxveDex
 			dispatcherTimer.Start();
 
 			//snížit zarovnání prázdného řádku pod progressbarem
-			((Paragraph)this.textBoxResponse.Document.Blocks.FirstBlock).LineHeight = (double)0.1;
+			((Paragraph)this.textBoxResponse.Document.Blocks.FirstBlock).LineHeight = 0.1;
 
 			this.MyPKP = myPKP;
 			this.Diagnostic = diagnostic;

@@ -22,19 +22,17 @@ namespace IxveDex
             // This setting is process-wide and must be in place before the request is created.
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             // Accepts the server certificate only when no chain or name errors are reported.
-            ServicePointManager.ServerCertificateValidationCallback = delegate (object mender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors) { return sslPolicyErrors == SslPolicyErrors.None; };
+            ServicePointManager.ServerCertificateValidationCallback = delegate (object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors) { return sslPolicyErrors == SslPolicyErrors.None; };
 
             Logger.LogMessage("SoapMessageSender.SendEETSoapMessage", "Natažení xml dokumentu s tržbou");
             XmlDocument document = new XmlDocument();
             document.Load(TrzbaXMLPath);
 
 
-            X509Certificate2 cert = certificateToSign;
-            
             Logger.LogMessage("SoapMessageSender.SendEETSoapMessage", "Vytvoření SoapMessage objektu, natažení tržby do obálky a podepsání zprávy");
             SoapMessage soapmessage = new SoapMessage
             {
-                Certificate = cert,
+                Certificate = certificateToSign,
                 Body = document.DocumentElement
             };
             var message = soapmessage.GetXml(true);

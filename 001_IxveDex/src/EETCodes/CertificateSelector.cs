@@ -19,44 +19,44 @@ namespace IxveDex.EETCodes
         public static X509Certificate2 GetCertificate(string certificateIndentification, bool manualCertificateSelection)
         {
             X509Certificate2 taxpayerCert = null;
-            X509Store sslStore = null;
+            X509Store store = null;
 
             try
             {
                 Logger.LogMessage("CertificateSelector.GetCertificate", "Otevření certificate store, příprava certificate collections");
 
-                sslStore = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+                store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                 // OpenExistingOnly fails if the personal store does not exist instead of creating
                 // it.
-                sslStore.Open(OpenFlags.OpenExistingOnly);
+                store.Open(OpenFlags.OpenExistingOnly);
 
                 // Možná bude vráceno více certifikátů, co se zobrazí v OS, vše je předepnutí kolekce pro další selectování
                 X509Certificate2Collection col = new X509Certificate2Collection();
 
                 // Prohledávaná kolekce certifikátů - prohledává operační systém
-                X509Certificate2Collection xZertifkate = sslStore.Certificates;
+                X509Certificate2Collection storeCertificates = store.Certificates;
 
                 // výběr certifikátu - ptá se uživatele
                 if (manualCertificateSelection)
                 {
                     Logger.LogMessage("CertificateSelector.GetCertificate", "Výběr proběhne ručně, řazení je podle data");
                     // projde nalezené a zařadí do kolekce, která se vrací jako výstup funkce
-                    col = X509Certificate2UI.SelectFromCollection(xZertifkate.Find(X509FindType.FindByTimeValid, DateTime.Now, false), "Podpis", "Vyberte certifikát", X509SelectionFlag.SingleSelection);
+                    col = X509Certificate2UI.SelectFromCollection(storeCertificates.Find(X509FindType.FindByTimeValid, DateTime.Now, false), "Podpis", "Vyberte certifikát", X509SelectionFlag.SingleSelection);
                     Logger.LogMessage("CertificateSelector.GetCertificate", "V pořádku vybráno");
                 }
                 else
                 {
                     Logger.LogMessage("CertificateSelector.GetCertificate", "Výběr proběhne automaticky podle zadaného identifikátoru: " + certificateIndentification);
-                    X509Certificate2 cn = new X509Certificate2();
+                    X509Certificate2 foundCertificate = new X509Certificate2();
                     // Hledání v kolekci, eliminuje certifikáty pro akt. den, máme 1 certifikát.
                     try
                     {
-                        foreach (var act in sslStore.Certificates)
+                        foreach (var act in store.Certificates)
                         {
                             //hledání certifikátu podle jména - neověřuje se idetita vystavitele
                             if (act.FriendlyName.Equals(certificateIndentification) == true && act.NotBefore < DateTime.Now && act.NotAfter > DateTime.Now)
                             {
-                                cn = act;
+                                foundCertificate = act;
                                 break;
                             }
                             //hledání certifikátu, v případě, že nebude nalezen jménem, hledá se podle CN = certificateIndentification - neověřuje se identita
@@ -67,14 +67,14 @@ namespace IxveDex.EETCodes
                                 // value.
                                 if (act.GetName().Contains(certificateIndentification) == true && act.NotBefore < DateTime.Now && act.NotAfter > DateTime.Now)
                                 {
-                                    cn = act;
+                                    foundCertificate = act;
                                 }
                             }
                         }
                         // A default-constructed X509Certificate2 has no handle, so reading
                         // FriendlyName on it throws; that lands in the catch below and produces
                         // the same not-found message.
-                        if (cn.FriendlyName == null)
+                        if (foundCertificate.FriendlyName == null)
                             throw new Exception("Nebyl nalezen žádný certifikát\r\n Vyhledávaný certifikát: " + certificateIndentification);
                     }
                     catch
@@ -84,7 +84,7 @@ namespace IxveDex.EETCodes
                         throw new Exception("Nebyl nalezen žádný certifikát\r\n Vyhledávaný certifikát: " + certificateIndentification);
                     }
                     //nalezní certifikát se zapíše do kolekce která se používá dal
-                    col.Add(cn);
+                    col.Add(foundCertificate);
                 }
 
                 // The dialog can return an empty collection when the user cancels; then nothing is
@@ -111,8 +111,8 @@ namespace IxveDex.EETCodes
             }
             finally
             {
-                if (sslStore != null)
-                    sslStore.Close();
+                if (store != null)
+                    store.Close();
             }
             return taxpayerCert;
         }

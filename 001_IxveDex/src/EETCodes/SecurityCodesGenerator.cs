@@ -123,14 +123,14 @@ namespace IxveDex.EETCodes
             Logger.LogMessage("SecurityCodesGenerator", "Privátní klíč úspěšně zíkán");
             // Type 24 is the enhanced RSA/AES provider, which supports SHA-256; reimporting the
             // key there lets SignData use SHA-256.
-            var exportRSApublicKey = new RSACryptoServiceProvider(new CspParameters(24 /* PROV_RSA_AES */));
-            exportRSApublicKey.ImportCspBlob(secretkey);
+            var signingProvider = new RSACryptoServiceProvider(new CspParameters(24 /* PROV_RSA_AES */));
+            signingProvider.ImportCspBlob(secretkey);
 
             // ASCII encoding replaces non-ASCII characters with '?', so the fields are expected to
             // be ASCII.
             byte[] data = Encoding.ASCII.GetBytes(buffer);
-            string PKP = Convert.ToBase64String(exportRSApublicKey.SignData(data, CryptoConfig.CreateFromName("SHA256"))).Trim();
-            exportRSApublicKey.Clear();
+            string PKP = Convert.ToBase64String(signingProvider.SignData(data, CryptoConfig.CreateFromName("SHA256"))).Trim();
+            signingProvider.Clear();
 
             return PKP;
         }
