@@ -12,9 +12,9 @@ namespace Tests
         public static readonly string Root = FindRoot();
         static readonly string Configuration = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\')).Parent.Name;
 
-        public static string FentaRa => Exe("003_FentaRa/src", "FentaRa.exe");
-        public static string MailerService => Exe("002_MailerService/src", "MailerService.exe");
-        public static string Lorleto => Exe("004_lorleto/src", "lorleto.exe");
+        public static string FentaRa => Exe("FentaRa/src", "FentaRa.exe");
+        public static string MailerService => Exe("MailerService/src", "MailerService.exe");
+        public static string Lorleto => Exe("lorleto/src", "lorleto.exe");
 
         static string Exe(string project, string name) => Path.Combine(Root, project, "bin", Configuration, "net48", name);
 
