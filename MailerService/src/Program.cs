@@ -223,6 +223,7 @@ namespace MailerService
                     XmlTextWriter writer = new XmlTextWriter(ResultPath, null);
                     writer.Formatting = System.Xml.Formatting.Indented;
                     xd.Save(writer);
+                    writer.Close();
                 }
             }
 
