@@ -2,6 +2,10 @@ using System;
 using System.Diagnostics;
 using System.IO;
 
+// Test classes run one after another: Mono 6.8 now and then crashes the test host (SIGSEGV in its
+// class loader) when several test classes start at once.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     /// <summary>
